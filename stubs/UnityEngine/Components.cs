@@ -1,0 +1,238 @@
+/*
+ * Stand-in for the Unity engine's built-in components (renderers, materials, physics bodies and
+ * colliders, an orthographic camera, lights, the animator, audio) and the attributes the scripts
+ * carry. They hold the state the scripts read and write; nothing is drawn, simulated or heard.
+ */
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public class Material : Object
+    {
+        public Color color = Color.white;
+        public Material() { }
+        public Material(Material source) { color = source.color; name = source.name; }
+    }
+
+    public class Renderer : Component
+    {
+        public bool enabled = true;
+        public Material material;
+        public Material sharedMaterial { get { return material; } set { material = value; } }
+        /// <summary>Size of the drawn mesh before scaling; the host or the sprite text sets it.</summary>
+        public Vector3 size = Vector3.one;
+        public Bounds bounds { get { return new Bounds(transform.position, Vector3.Scale(size, transform.lossyScale)); } }
+    }
+
+    public class MeshRenderer : Renderer { }
+
+    public class Rigidbody : Component
+    {
+        public Vector3 velocity;
+        public Vector3 angularVelocity;
+        public bool isKinematic;
+        public float mass = 1f;
+    }
+
+    public class Collider : Component
+    {
+        public bool enabled = true;
+        public bool isTrigger;
+        public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
+    }
+
+    public class BoxCollider : Collider
+    {
+        public Vector3 center;
+        public Vector3 size = Vector3.one;
+        public override Bounds bounds { get { return new Bounds(transform.TransformPoint(center), Vector3.Scale(size, transform.lossyScale)); } }
+    }
+
+    /// <summary>An orthographic camera looking along +z; screen (0,0) is its bottom-left corner.</summary>
+    public class Camera : Behaviour
+    {
+        public float orthographicSize = 5f;
+        public bool orthographic = true;
+        public static Camera main { get { return FindObjectsOfType<Camera>().FirstOrDefault(c => c.CompareTag("MainCamera")) ?? FindObjectOfType<Camera>(); } }
+        public float aspect { get { return (float)Screen.width / Screen.height; } }
+        public int pixelWidth { get { return Screen.width; } }
+        public int pixelHeight { get { return Screen.height; } }
+
+        public Vector3 WorldToScreenPoint(Vector3 position)
+        {
+            Vector3 local = transform.InverseTransformPoint(position);
+            float unitsPerPixel = 2f * orthographicSize / Screen.height;
+            return new Vector3(local.x / unitsPerPixel + Screen.width / 2f, local.y / unitsPerPixel + Screen.height / 2f, local.z);
+        }
+
+        public Vector3 ScreenToWorldPoint(Vector3 position)
+        {
+            float unitsPerPixel = 2f * orthographicSize / Screen.height;
+            return transform.TransformPoint(new Vector3((position.x - Screen.width / 2f) * unitsPerPixel, (position.y - Screen.height / 2f) * unitsPerPixel, position.z));
+        }
+    }
+
+    public enum LightShadows { None, Hard, Soft }
+
+    public class Light : Behaviour
+    {
+        public float shadowBias = 0.05f;
+        public float intensity = 1f;
+        public LightShadows shadows;
+        public Color color = Color.white;
+    }
+
+    public struct AnimatorStateInfo
+    {
+        public int fullPathHash;
+        public int shortNameHash;
+        public float normalizedTime;
+        public float length;
+        public bool IsName(string name) { return Animator.StringToHash(name) == fullPathHash || Animator.StringToHash(name) == shortNameHash; }
+    }
+
+    /// <summary>Plays one state per layer; a state's normalized time runs from 0 to 1 over its length.</summary>
+    public class Animator : Behaviour
+    {
+        public float speed = 1f;
+        /// <summary>Length in seconds of every state, as the host sets it.</summary>
+        public float stateLength = 1f;
+        readonly Dictionary<int, AnimatorStateInfo> layers = new Dictionary<int, AnimatorStateInfo>();
+
+        public static int StringToHash(string name)
+        {
+            unchecked
+            {
+                int hash = 23;
+                foreach (char ch in name) hash = hash * 31 + ch;
+                return hash;
+            }
+        }
+
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+        {
+            layers.TryGetValue(layerIndex, out AnimatorStateInfo info);
+            info.length = stateLength;
+            return info;
+        }
+
+        public void Play(string stateName, int layer = 0, float normalizedTime = 0f) { Play(StringToHash(stateName), layer, normalizedTime); }
+
+        public void Play(int stateNameHash, int layer = 0, float normalizedTime = 0f)
+        {
+            layers[layer] = new AnimatorStateInfo { fullPathHash = stateNameHash, shortNameHash = stateNameHash, normalizedTime = normalizedTime, length = stateLength };
+        }
+
+        public void StopPlayback() { }
+
+        public void Update(float deltaTime)
+        {
+            foreach (int layer in layers.Keys.ToArray())
+            {
+                AnimatorStateInfo info = layers[layer];
+                info.normalizedTime += deltaTime * speed / stateLength;
+                layers[layer] = info;
+            }
+        }
+
+        void Update() { Update(Time.deltaTime); }
+    }
+
+    public class AudioClip : Object
+    {
+        public float length;
+    }
+
+    public static class AudioListener
+    {
+        public static float volume = 1f;
+        public static bool pause;
+    }
+
+    public class AudioSource : Behaviour
+    {
+        public AudioClip clip;
+        public float volume = 1f;
+        public float pitch = 1f;
+        public bool loop;
+        public bool mute;
+        public bool playOnAwake = true;
+        public bool ignoreListenerPause;
+        public bool isPlaying { get; private set; }
+        public void Play() { isPlaying = clip != null; }
+        public void PlayOneShot(AudioClip oneShot) { }
+        public void Stop() { isPlaying = false; }
+        public void Pause() { isPlaying = false; }
+        void Update() { if (isPlaying && !loop && clip != null && clip.length <= 0f) isPlaying = false; }
+    }
+
+    public static class Graphics
+    {
+        public static Rendering.GraphicsTier activeTier = Rendering.GraphicsTier.Tier3;
+    }
+
+    public static class QualitySettings
+    {
+        public static int masterTextureLimit;
+        public static int GetQualityLevel() { return level; }
+        public static void SetQualityLevel(int index) { level = index; }
+        static int level;
+    }
+
+    public static class SystemInfo
+    {
+        public static int systemMemorySize = 4096;
+        public static int processorCount = Environment.ProcessorCount;
+        public static string deviceModel = "Host";
+    }
+
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public sealed class RequireComponent : Attribute
+    {
+        public readonly Type[] types;
+        public RequireComponent(params Type[] types) { this.types = types; }
+    }
+
+    [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
+    [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
+    [AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
+    [AttributeUsage(AttributeTargets.Class)] public sealed class DisallowMultipleComponent : Attribute { }
+
+    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
+    public sealed class Space : Attribute
+    {
+        public readonly float height;
+        public Space() { height = 8f; }
+        public Space(float height) { this.height = height; }
+    }
+
+    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
+    public sealed class Header : Attribute
+    {
+        public readonly string header;
+        public Header(string header) { this.header = header; }
+    }
+
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class Tooltip : Attribute
+    {
+        public readonly string tooltip;
+        public Tooltip(string tooltip) { this.tooltip = tooltip; }
+    }
+
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class Range : Attribute
+    {
+        public readonly float min, max;
+        public Range(float min, float max) { this.min = min; this.max = max; }
+    }
+}
+
+namespace UnityEngine.Rendering
+{
+    public enum GraphicsTier { Tier1, Tier2, Tier3 }
+}
+
+namespace UnityEngine.EventSystems { }
