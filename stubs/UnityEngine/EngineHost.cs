@@ -56,7 +56,7 @@ namespace UnityEngine
             foreach (GameObject go in objects.ToArray()) go.destroyed = true;
             objects.Clear(); coroutines.Clear(); pendingDestroys.Clear(); invokes.Clear();
             Time.Reset(); Input.SetTouches(); PlayerPrefs.DeleteAll(); Resources.Clear();
-            SceneManager.Reset(); AudioListener.volume = 1f; AudioListener.pause = false;
+            SceneManager.Reset(); AudioListener.volume = 1f; AudioListener.pause = false; NativeLayer.Reset();
         }
 
         public static void RunFrames(int count, float deltaTime = 0.02f)
