@@ -1,25 +1,11 @@
 /*
  * Settings shared across scenes: the level chosen in the menu (mode, difficulty, vehicle and level
- * name) travels to the game scene through GameSettings.Instance.levelSettings, and the pref names
- * are the keys under which the volume, star and unlock values are kept.
+ * name) travels to the game scene through GameSettings.Instance.levelSettings.
  */
 using System;
 
 namespace Settings
 {
-    public enum PrefNames
-    {
-        Music,
-        Sound,
-        AllLevelUnlockedThisVersion
-    }
-
-    public enum PrefNamesInt
-    {
-        StarCount,
-        FirstModeSelectLogged
-    }
-
     public class GameSettings
     {
         private static GameSettings instance;

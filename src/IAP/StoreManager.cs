@@ -12,7 +12,6 @@ using System;
 using PM.Social;
 using PM.Utils;
 using PluginAgents;
-using PluginManager;
 using UnityEngine;
 using ParkingGame.Scoring;
 using System.Collections.Generic;

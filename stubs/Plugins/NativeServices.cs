@@ -52,7 +52,7 @@ namespace ValtaRo.SDK
             StateChange?.Invoke(state);
         }
 
-        internal static void Reset() { StateChange = null; ErrorOccurred = null; State = SystemState.Normal; SyncFrames = 1; SyncError = ErrorType.None; }
+        internal static void Reset() { State = SystemState.Normal; SyncFrames = 1; SyncError = ErrorType.None; }
     }
 }
 

@@ -93,8 +93,6 @@ public static class PluginManager
 
     internal static void Reset()
     {
-        PluginManagerIsReadyEvent = RefreshConfigSuccessEvent = RateThisAppWasOpenEvent = RateThisAppSuccessEvent = RateThisAppFailEvent = null;
-        PopupButtonClickEvent = null;
         IsReady = false; StartFrames = 1; OfferWallPoints = 0; CurrentPopup = null;
         RemoteParameters.Clear(); EnabledFunctionalities.Clear(); EnabledInReview.Clear(); InteractiveIconPlaces.Clear(); LoggedEvents.Clear();
         Store.Reset();
@@ -155,8 +153,6 @@ public static class PluginManager
 
         internal static void Reset()
         {
-            InitPurchasesSucceeded = InitPurchasesFailed = RestorePurchasesSucceeded = RestorePurchasesFailed = null;
-            PurchaseSucceeded = null; PurchaseFailed = null;
             products.Clear(); boughtForRealMoney.Clear(); unlocked.Clear(); Prices.Clear(); PaymentsApproved = false;
         }
     }

@@ -235,4 +235,7 @@ namespace UnityEngine.Rendering
     public enum GraphicsTier { Tier1, Tier2, Tier3 }
 }
 
-namespace UnityEngine.EventSystems { }
+namespace UnityEngine.EventSystems
+{
+    public class EventSystem : Behaviour { }
+}

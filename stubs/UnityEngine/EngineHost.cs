@@ -50,13 +50,15 @@ namespace UnityEngine
 
         class InvokeEntry { public MonoBehaviour Owner; public string Method; public float Time; public float Repeat; }
 
-        /// <summary>Everything the engine holds is dropped and the clocks, prefs and input start over.</summary>
+        /// <summary>Every object is destroyed (OnDestroy runs), and the clocks, prefs, saved files and input start over.</summary>
         public static void Reset()
         {
+            foreach (GameObject go in RootObjects().ToArray()) DestroyNow(go);
             foreach (GameObject go in objects.ToArray()) go.destroyed = true;
             objects.Clear(); coroutines.Clear(); pendingDestroys.Clear(); invokes.Clear();
             Time.Reset(); Input.SetTouches(); PlayerPrefs.DeleteAll(); Resources.Clear();
             SceneManager.Reset(); AudioListener.volume = 1f; AudioListener.pause = false; NativeLayer.Reset();
+            if (System.IO.Directory.Exists(Application.persistentDataPath)) System.IO.Directory.Delete(Application.persistentDataPath, true);
         }
 
         public static void RunFrames(int count, float deltaTime = 0.02f)

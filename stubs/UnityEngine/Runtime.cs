@@ -71,7 +71,7 @@ namespace UnityEngine
         public static bool isPlaying = true;
         public static string version = "1.0";
         public static int targetFrameRate = -1;
-        public static string persistentDataPath { get { return Path.Combine(Path.GetTempPath(), "ParkingGame"); } }
+        public static string persistentDataPath { get { return Path.Combine(Path.GetTempPath(), "ParkingGame-" + Environment.ProcessId); } }
         public static void OpenURL(string url) { Debug.Log("OpenURL " + url); }
         public static void Quit() { Debug.Log("Application.Quit"); }
     }
