@@ -9,6 +9,7 @@
 using IAP;
 using ParkingGame.GameConfiguration;
 using ParkingGame.Levels;
+using ParkingGame.Scoring;
 using System.Collections;
 using UnityEngine;
 

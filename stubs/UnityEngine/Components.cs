@@ -13,8 +13,20 @@ namespace UnityEngine
     {
         public Color color = Color.white;
         public Material() { }
-        public Material(Material source) { color = source.color; name = source.name; }
+        public Material(Material source) { color = source.color; name = source.name; textures = new Dictionary<string, Texture>(source.textures); }
+        /// <summary>The texture slots of the material's shader; a slot exists once it has been set.</summary>
+        readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
+        public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
+        public bool HasProperty(string name) { return textures.ContainsKey(name); }
+        public Texture GetTexture(string name) { return textures.TryGetValue(name, out Texture t) ? t : null; }
+        public void SetTexture(string name, Texture value) { textures[name] = value; }
     }
+
+    public class Texture : Object { }
+    public class Texture2D : Texture { }
+
+    public class Mesh : Object { }
+    public class MeshFilter : Component { public Mesh sharedMesh = new Mesh(); }
 
     public class Renderer : Component
     {
@@ -160,6 +172,7 @@ namespace UnityEngine
         public bool mute;
         public bool playOnAwake = true;
         public bool ignoreListenerPause;
+        public bool ignoreListenerVolume;
         public bool isPlaying { get; private set; }
         public void Play() { isPlaying = clip != null; }
         public void PlayOneShot(AudioClip oneShot) { }

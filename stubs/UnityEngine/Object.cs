@@ -124,6 +124,7 @@ namespace UnityEngine
         internal bool keepOnLoad;
         bool everActive;
         public bool activeSelf { get; internal set; } = true;
+        public bool active { get { return activeSelf; } set { SetActive(value); } }
         public string tag = "Untagged";
         public int layer;
         public Transform transform { get; private set; }

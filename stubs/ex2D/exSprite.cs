@@ -45,6 +45,10 @@ public class exSpriteFont : exPlane
 
     public Rect GetCharRect(int index) { return charRects[index]; }
 
+    public MeshFilter meshFilter { get { return GetComponent<MeshFilter>() ?? gameObject.AddComponent<MeshFilter>(); } }
+    /// <summary>Rebuilds the text's mesh from its current text.</summary>
+    public void UpdateMesh(Mesh mesh) { Commit(); }
+
     void Awake() { Commit(); }
 }
 

@@ -13,6 +13,7 @@ using ParkingGame;
 using ParkingGame.GameConfiguration;
 using ParkingGame.Gameplay;
 using ParkingGame.Levels;
+using ParkingGame.Scoring;
 using PluginAgents;
 using System;
 using System.Collections;

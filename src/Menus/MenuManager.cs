@@ -1,0 +1,153 @@
+/*
+ * The menu layer: MenuManager opens and closes the MenuWindows of the scene by name. Popup windows
+ * open over the current menu, other windows replace it; every change is announced through the
+ * MenuOpen/MenuOpened and MenuClose/MenuClosed events, and opened windows are kept in WindowsCycle.
+ */
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class MenuManager : MonoBehaviour
+{
+    public static MenuManager Instance { get; private set; }
+
+    /// <summary>Name of the menu opened when the manager starts, if any.</summary>
+    public string startMenu;
+
+    public event Action<MenuWindow> MenuOpen;
+    public event Action<MenuWindow> MenuOpened;
+    public event Action<MenuWindow> MenuClose;
+    public event Action<MenuWindow> MenuClosed;
+
+    public MenuWindow CurrentMenu { get; private set; }
+    public MenuWindow CurrentPopupMenu { get; private set; }
+
+    /// <summary>Windows opened since the last non-popup menu, in opening order.</summary>
+    public List<MenuWindow> WindowsCycle = new List<MenuWindow>();
+
+    /// <summary>Number of windows opened in the current cycle.</summary>
+    public int WindowsInCycle { get { return WindowsCycle.Count; } }
+
+    private void Awake()
+    {
+        Instance = this;
+    }
+
+    private void Start()
+    {
+        if (!string.IsNullOrEmpty(startMenu))
+        {
+            OpenMenu(startMenu);
+        }
+    }
+
+    private void OnDestroy()
+    {
+        if (Instance == this)
+        {
+            Instance = null;
+        }
+    }
+
+    public MenuWindow GetMenu(string menuName)
+    {
+        foreach (MenuWindow window in FindObjectsOfType<MenuWindow>())
+        {
+            if (window.name == menuName)
+            {
+                return window;
+            }
+        }
+        return null;
+    }
+
+    public void OpenMenu(string menuName)
+    {
+        OpenMenu(GetMenu(menuName));
+    }
+
+    public void OpenMenu(MenuWindow menu)
+    {
+        if (menu == null || menu.CurrentMenuState == MenuWindow.MenuState.Open)
+        {
+            return;
+        }
+        if (menu.isPopup)
+        {
+            if (CurrentPopupMenu != null)
+            {
+                CloseMenu(CurrentPopupMenu);
+            }
+            CurrentPopupMenu = menu;
+        }
+        else
+        {
+            if (CurrentPopupMenu != null)
+            {
+                CloseMenu(CurrentPopupMenu);
+            }
+            if (CurrentMenu != null)
+            {
+                CloseMenu(CurrentMenu);
+            }
+            CurrentMenu = menu;
+            WindowsCycle.Clear();
+        }
+        WindowsCycle.Add(menu);
+        if (MenuOpen != null) MenuOpen(menu);
+        menu.Open();
+        if (MenuOpened != null) MenuOpened(menu);
+    }
+
+    public void CloseMenu(string menuName)
+    {
+        CloseMenu(GetMenu(menuName));
+    }
+
+    public void CloseMenu(MenuWindow menu)
+    {
+        if (menu == null || menu.CurrentMenuState == MenuWindow.MenuState.Closed)
+        {
+            return;
+        }
+        if (MenuClose != null) MenuClose(menu);
+        menu.Close();
+        WindowsCycle.Remove(menu);
+        if (menu == CurrentPopupMenu)
+        {
+            CurrentPopupMenu = null;
+        }
+        if (menu == CurrentMenu)
+        {
+            CurrentMenu = null;
+        }
+        if (MenuClosed != null) MenuClosed(menu);
+    }
+}
+
+/// <summary>
+/// A menu screen; its GameObject is shown while the window is open.
+/// </summary>
+public class MenuWindow : MonoBehaviour
+{
+    public enum MenuState { Closed, Opening, Open, Closing }
+
+    /// <summary>A popup opens over the current menu instead of replacing it.</summary>
+    public bool isPopup;
+
+    public MenuState CurrentMenuState { get; private set; }
+
+    public void Open()
+    {
+        CurrentMenuState = MenuState.Opening;
+        gameObject.SetActive(true);
+        CurrentMenuState = MenuState.Open;
+    }
+
+    public void Close()
+    {
+        CurrentMenuState = MenuState.Closing;
+        gameObject.SetActive(false);
+        CurrentMenuState = MenuState.Closed;
+    }
+}
