@@ -4,7 +4,7 @@
  * effects. Clips are loaded from Resources on first use and cached by path. Effect volume is set
  * globally through AudioListener.volume, which source 0 ignores so that music follows MusicVolume
  * alone. Pausing fades the listener volume out in a coroutine before pausing it. Volumes are read
- * from remote prefs in Awake, and the music track is chosen by scene in Start.
+ * from remote prefs in Awake and saved there by ChangeVolume, and the music track is chosen by scene in Start.
  */
 using PluginAgents;
 using System.Collections;
@@ -280,6 +280,7 @@ public class AudioManager : MonoBehaviour
 				SoundVolume = value;
 				break;
 		}
+		RemotePrefsAgent.SetFloat(pref.ToString(), value);
 	}
 
 	private void UpdateMusicVolume()

@@ -102,7 +102,7 @@ public class CameraPanAnimation
     }
 
     /// <summary>
-    /// Ends the animation, puts the camera back behind the car and unregisters from events
+    /// Ends the animation: stops the pan, puts the camera back behind the car and unregisters from events
     /// </summary>
     public void EndAnimation()
     {
@@ -114,7 +114,7 @@ public class CameraPanAnimation
             {
                 cameraSettingsInstance.SetCameraPosition(RelativeCameraPosition.Back); //Make sure the camera is positioned back - consistency
             }
-            UnregisterFromEvents();
+            StopAnimating();
         }
     }
 

@@ -54,6 +54,7 @@ public class VehicleVisualPlacementCabinOnly : MonoBehaviour {
         }
         WaypointManager.Instance.WaypointVisited += HandleWaypointVisited;
         GameManager.Instance.LevelLoaded += HandleLevelLoaded;
+        if (GameStateRecorder.Instance != null) GameStateRecorder.Instance.StateChanged += handleRecordingStateChanged;
     }
 
     /// <summary>
@@ -70,6 +71,7 @@ public class VehicleVisualPlacementCabinOnly : MonoBehaviour {
         if (GameManager.Instance != null) {
             GameManager.Instance.LevelLoaded -= HandleLevelLoaded;
         }
+        if (GameStateRecorder.Instance != null) GameStateRecorder.Instance.StateChanged -= handleRecordingStateChanged;
     }
 
     private void HandleLevelLoaded() {

@@ -9,10 +9,20 @@ using UnityEngine;
 
 public class MenuManager : MonoBehaviour
 {
-    public static MenuManager Instance { get; private set; }
+    private static MenuManager instance;
 
-    /// <summary>Name of the menu opened when the manager starts, if any.</summary>
-    public string startMenu;
+    /// <summary>The application's menu manager; it outlives scene loads and finds each scene's windows by name.</summary>
+    public static MenuManager Instance
+    {
+        get
+        {
+            if (instance == null)
+            {
+                instance = FindObjectOfType<MenuManager>() ?? new GameObject("MenuManager").AddComponent<MenuManager>();
+            }
+            return instance;
+        }
+    }
 
     public event Action<MenuWindow> MenuOpen;
     public event Action<MenuWindow> MenuOpened;
@@ -30,28 +40,21 @@ public class MenuManager : MonoBehaviour
 
     private void Awake()
     {
-        Instance = this;
-    }
-
-    private void Start()
-    {
-        if (!string.IsNullOrEmpty(startMenu))
-        {
-            OpenMenu(startMenu);
-        }
+        instance = this;
+        DontDestroyOnLoad(gameObject);
     }
 
     private void OnDestroy()
     {
-        if (Instance == this)
+        if (instance == this)
         {
-            Instance = null;
+            instance = null;
         }
     }
 
     public MenuWindow GetMenu(string menuName)
     {
-        foreach (MenuWindow window in FindObjectsOfType<MenuWindow>())
+        foreach (MenuWindow window in MenuWindow.Windows)
         {
             if (window.name == menuName)
             {
@@ -126,11 +129,25 @@ public class MenuManager : MonoBehaviour
 }
 
 /// <summary>
-/// A menu screen; its GameObject is shown while the window is open.
+/// A menu screen; its GameObject is shown while the window is open. Windows start closed and are
+/// known to the MenuManager from their Awake until they are destroyed.
 /// </summary>
 public class MenuWindow : MonoBehaviour
 {
     public enum MenuState { Closed, Opening, Open, Closing }
+
+    internal static readonly List<MenuWindow> Windows = new List<MenuWindow>();
+
+    private void Awake()
+    {
+        Windows.Add(this);
+        gameObject.SetActive(false);
+    }
+
+    private void OnDestroy()
+    {
+        Windows.Remove(this);
+    }
 
     /// <summary>A popup opens over the current menu instead of replacing it.</summary>
     public bool isPopup;
