@@ -132,13 +132,17 @@ public class PlacementManager : MonoBehaviour
 
     public event Action CameraLoaded;
 
-    public Camera Cam { get; private set; }
+    private Camera cam;
+    private bool cameraLoaded;
+
+    /// <summary>The scene's main camera, once there is one.</summary>
+    public Camera Cam { get { return cam != null ? cam : (cam = Camera.main); } }
 
     private void Update()
     {
-        if (Cam == null && Camera.main != null)
+        if (!cameraLoaded && Cam != null)
         {
-            Cam = Camera.main;
+            cameraLoaded = true;
             if (CameraLoaded != null) CameraLoaded();
         }
     }

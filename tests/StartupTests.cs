@@ -1,0 +1,110 @@
+using System.Linq;
+using ParkingGame.Gameplay;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using ValtaRo.SDK;
+using Xunit;
+
+public class StartupTests
+{
+    static int initialized;
+
+    static void StartGame()
+    {
+        SceneManager.SetStartScene(UnitySceneManager.LoadingSceneName);
+        initialized = 0;
+        ApplicationInitialization.InitializedEvent -= CountInitialized;
+        ApplicationInitialization.InitializedEvent += CountInitialized;
+        new GameObject("ApplicationInitialization", typeof(ApplicationInitialization));
+    }
+
+    static void CountInitialized() { initialized++; }
+
+    [Fact]
+    public void StartUpWaitsForStorageAndPluginManagerThenLoadsTheMenu()
+    {
+        Game.Reset();
+        NativeDataStorage.SyncFrames = 3;
+        PluginManager.StartFrames = 10;
+        StartGame();
+        EngineHost.RunFrames(6);
+        Assert.Equal(NativeDataStorage.SystemState.Complete, NativeDataStorage.State);
+        Assert.False(ApplicationInitialization.IsInitialized);
+        Assert.True(EngineHost.RunUntil(() => ApplicationInitialization.IsInitialized, 10));
+        Assert.Equal(1, initialized);
+        EngineHost.Frame();
+        Assert.True(UnitySceneManager.CurrentSceneEquals(UnitySceneManager.MenuSceneName));
+    }
+
+    [Fact]
+    public void StartUpContinuesAfterAStorageError()
+    {
+        Game.Reset();
+        NativeDataStorage.SyncFrames = 8;
+        NativeDataStorage.SyncError = NativeDataStorage.ErrorType.NoConnection;
+        StartGame();
+        EngineHost.RunFrames(4);
+        Assert.True(PluginManager.IsReady);
+        Assert.False(ApplicationInitialization.IsInitialized);
+        Assert.True(EngineHost.RunUntil(() => ApplicationInitialization.IsInitialized, 10));
+        Assert.Equal(NativeDataStorage.SystemState.Error, NativeDataStorage.State);
+        Assert.Equal(1, initialized);
+    }
+
+    [Fact]
+    public void AdIconIsRegisteredWhileItsMenuIsOpen()
+    {
+        Game.Reset();
+        new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
+        AdvertIconManager.Instance.InitIcons();
+        new GameObject("Levels", typeof(MenuWindow));
+        GameObject spot = new GameObject("Icon", typeof(DrawBounds), typeof(AdvertIconPlacement));
+        spot.GetComponent<DrawBounds>().bounds = new Bounds(Vector3.zero, Vector3.one);
+        spot.GetComponent<AdvertIconPlacement>().iconVariant = IconPlacementVariant.CommonSceneLevelsMenu;
+        EngineHost.Frame();
+        Assert.Empty(PluginManager.InteractiveIconPlaces);
+
+        MenuManager.Instance.OpenMenu("Levels");
+        Assert.Equal((640f, 360f, 72f), PluginManager.InteractiveIconPlaces.Single());
+        MenuManager.Instance.CloseMenu("Levels");
+        Assert.Empty(PluginManager.InteractiveIconPlaces);
+    }
+
+    [Fact]
+    public void AHidingPopupTakesTheIconsAwayUntilItCloses()
+    {
+        Game.Reset();
+        new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
+        AdvertIconManager.Instance.InitIcons();
+        new GameObject("Levels", typeof(MenuWindow));
+        new GameObject("Settings", typeof(MenuWindow)).GetComponent<MenuWindow>().isPopup = true;
+        new GameObject("Icon", typeof(DrawBounds), typeof(AdvertIconPlacement));
+        EngineHost.Frame();
+        MenuManager.Instance.OpenMenu("Levels");
+        Assert.Single(PluginManager.InteractiveIconPlaces);
+
+        MenuManager.Instance.OpenMenu("Settings");
+        Assert.Empty(PluginManager.InteractiveIconPlaces);
+        MenuManager.Instance.CloseMenu("Settings");
+        Assert.Single(PluginManager.InteractiveIconPlaces);
+    }
+
+    [Fact]
+    public void EndOfALevelIsLoggedWithItsParameters()
+    {
+        Game.Reset();
+        Settings.GameSettings.Instance.levelSettings.GameMode = GameMode.CarWash;
+        Settings.GameSettings.Instance.levelSettings.LevelName = "level2";
+        PluginAgents.StatsTrackingController.Instance.Init();
+        GameManager game = new GameObject("Game", typeof(GameManager)).GetComponent<GameManager>();
+        EngineHost.Frame();
+        game.StartGame();
+        game.FinishGame(GameResult.Failed);
+
+        var crashed = PluginManager.LoggedEvents.Last(e => e.name == "CRASHED");
+        Assert.Equal("CarWash", crashed.parameters["GameMode"]);
+        Assert.Equal("5", crashed.parameters["Level"]);
+        Assert.Equal("CarWash_level2", crashed.parameters["GameMode_Level"]);
+        Assert.Contains(PluginManager.LoggedEvents, e => e.name == "STARTED");
+    }
+}
