@@ -11,6 +11,7 @@ public static class Game
     public static void Reset()
     {
         EngineHost.Reset();
+        UnityEngine.SceneManagement.SceneManager.SetStartScene(UnitySceneManager.MenuSceneName);
         LevelScoreDataManager.Instance.ClearScoresCache();
         IAP.StoreManager.Instance.LoadStoreData();
         Settings.GameSettings.Instance.levelSettings.GameMode = GameMode.Parking;

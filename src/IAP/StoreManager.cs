@@ -757,8 +757,8 @@ namespace IAP
 				}
 				else
 				{
-					// Non-consumables are marked unlocked in the plugin. This path does not raise
-					// InAppPurchuaseSuccess.
+					// Non-consumables are marked unlocked in the plugin, which then reports the
+					// unlock as a purchase success.
 					UnlockInapp(itemID.ToString());
 				}
 
@@ -869,6 +869,7 @@ namespace IAP
 				{
 					AddGameItems(gameItemPacks[i].itemID, gameItemPacks[i].count);
 				}
+				SaveStoreData();
 			}
 		}
 

@@ -145,7 +145,12 @@ public static class PluginManager
             });
         }
 
-        public static void UnlockInapp(string productId) { unlocked.Add(productId); }
+        /// <summary>Unlocks without payment; the store then reports it as a purchase success.</summary>
+        public static void UnlockInapp(string productId)
+        {
+            unlocked.Add(productId);
+            NativeLayer.Answer(StartFrames, () => PurchaseSucceeded?.Invoke(productId, new PurchaseArgs()));
+        }
         public static bool IsInappBought(string productId) { return boughtForRealMoney.Contains(productId) || unlocked.Contains(productId); }
         public static bool IsInappLock(string productId) { return !IsInappBought(productId); }
         public static bool InappBoughtForRealMoney(string productId) { return boughtForRealMoney.Contains(productId); }
