@@ -287,6 +287,10 @@ public class AnalogBarController : MonoBehaviour {
     void OnTouchUp(ObserverTouch obj) {
         touchDown = false;
         currentTouchFingerId = -1;
+        // The lever springs back and the value eases back to its default.
+        if (initialized)
+            leverTrans.localPosition = leverDefaultLocalPosition;
+        targetValue = defaultValue;
     }
 
     // Update is called once per frame
