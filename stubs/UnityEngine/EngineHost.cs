@@ -58,6 +58,7 @@ namespace UnityEngine
             objects.Clear(); coroutines.Clear(); pendingDestroys.Clear(); invokes.Clear();
             Time.Reset(); Input.SetTouches(); PlayerPrefs.DeleteAll(); Resources.Clear();
             SceneManager.Reset(); AudioListener.volume = 1f; AudioListener.pause = false; NativeLayer.Reset();
+            Graphics.activeTier = Rendering.GraphicsTier.Tier3;
             if (System.IO.Directory.Exists(Application.persistentDataPath)) System.IO.Directory.Delete(Application.persistentDataPath, true);
         }
 

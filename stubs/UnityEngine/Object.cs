@@ -87,6 +87,14 @@ namespace UnityEngine
                     {
                         object v = f.GetValue(c);
                         if (v != null && map.TryGetValue(v, out object mapped)) f.SetValue(c, mapped);
+                        else if (v is Object[] refs)
+                        {
+                            // An array of references into the copied hierarchy points into the copy.
+                            Object[] remapped = (Object[])refs.Clone();
+                            for (int i = 0; i < remapped.Length; i++)
+                                if (remapped[i] is object r && map.TryGetValue(r, out object m)) remapped[i] = (Object)m;
+                            f.SetValue(c, remapped);
+                        }
                     }
             }
             copy.transform.SetParent(parent, false);

@@ -1,0 +1,183 @@
+using System.Collections.Generic;
+using ParkingGame.Levels;
+using ParkingGame.Scoring;
+using PluginAgents;
+using UnityEngine;
+using Xunit;
+
+public class LevelListTests
+{
+    static GameObject[] Children(Transform parent, int count)
+    {
+        GameObject[] children = new GameObject[count];
+        for (int i = 0; i < count; i++)
+        {
+            children[i] = new GameObject("Child" + i);
+            children[i].transform.parent = parent;
+        }
+        return children;
+    }
+
+    static LevelListManager BuildList()
+    {
+        new GameObject("ApplicationInitialization", typeof(ApplicationInitialization));
+        Assert.True(EngineHost.RunUntil(() => ApplicationInitialization.IsInitialized, 20));
+        new GameObject("UnlockLevel", typeof(MenuWindow), typeof(UnlockLevel));
+        GameObject tile = new GameObject("Tile", typeof(BoundsObject), typeof(ObserverCollider), typeof(LevelButton));
+        LevelButton button = tile.GetComponent<LevelButton>();
+        button.stateParent = Children(tile.transform, 3);
+        button.stars = Children(tile.transform, 3);
+        button.levelNumber = new GameObject("Number", typeof(exSpriteFont)).GetComponent<exSpriteFont>();
+        button.levelNumber.transform.parent = tile.transform;
+        button.icons = new LevelButton.CarIcon[0];
+        tile.SetActive(false);
+
+        GameObject listObject = new GameObject("LevelList");
+        listObject.SetActive(false);
+        LevelListManager list = listObject.AddComponent<LevelListManager>();
+        list.listElement = tile.GetComponent<BoundsObject>();
+        list.grids.Add(new ListGrid { columns = 1, rows = 1 });
+        listObject.SetActive(true);
+        EngineHost.Frame();
+        return list;
+    }
+
+    static void Release(Button button)
+    {
+        button.observerCollider.OnTouchUp(new ObserverTouch());
+        EngineHost.Frame();
+    }
+
+    [Fact]
+    public void OnlyTheFirstLevelIsOpenUntilTheOneBeforeIsPassed()
+    {
+        Game.Reset();
+        LevelListManager list = BuildList();
+        Assert.Equal(new[] { LevelState.Unlocked, LevelState.Locked, LevelState.Locked }, list.listElements.ConvertAll(b => b.State));
+        Assert.True(list.listElements[0].stateParent[(int)LevelState.Unlocked].activeSelf);
+        Assert.False(list.listElements[1].stateParent[(int)LevelState.Unlocked].activeSelf);
+        Assert.Equal("level2", list.listElements[1].LevelName);
+
+        LevelScoreDataManager.Instance.SaveLevelScore(GameMode.Parking, GameDifficulty.Normal, VehicleType.Car0, 0, 80f);
+        Assert.Equal(new[] { LevelState.Passed, LevelState.Unlocked, LevelState.Locked }, list.listElements.ConvertAll(b => b.State));
+        Assert.Equal(2, list.listElements[0].StarCount);
+        Assert.True(list.listElements[0].stars[1].activeSelf);
+        Assert.False(list.listElements[0].stars[2].activeSelf);
+        Assert.Equal(1, list.list.CurrentElement);
+
+        LevelScoreDataManager.Instance.SaveLevelScore(GameMode.Parking, GameDifficulty.Normal, VehicleType.Car0, 1, 80f);
+        Assert.Equal(0, list.list.CurrentElement);
+    }
+
+    [Fact]
+    public void ALockedButtonOpensTheUnlockMenuAndAnOpenOneLoadsItsLevel()
+    {
+        Game.Reset();
+        LevelListManager list = BuildList();
+        Release(list.listElements[2]);
+        Assert.Equal("UnlockLevel", MenuManager.Instance.CurrentMenu.name);
+        Assert.Equal(3, UnlockLevel.Instance.LevelID);
+        Assert.True(UnitySceneManager.CurrentSceneEquals(UnitySceneManager.MenuSceneName));
+
+        Release(list.listElements[0]);
+        Assert.Equal("level1", Settings.GameSettings.Instance.levelSettings.LevelName);
+        Assert.True(UnitySceneManager.CurrentSceneEquals(UnitySceneManager.GameSceneName));
+    }
+
+    [Fact]
+    public void AnUnlockedMissionIsHighlightedAndLoadsTheGameScene()
+    {
+        Game.Reset();
+        GameObject tile = new GameObject("Mission");
+        tile.SetActive(false);
+        MissionButton mission = tile.AddComponent<MissionButton>();
+        mission.DrivePreviousLevelsFirst = new GameObject("DriveFirst");
+        mission.buttonStatesArray = Children(tile.transform, 7);
+        mission.stateParent = Children(tile.transform, 3);
+        mission.stars = Children(tile.transform, 3);
+        tile.AddComponent<ObserverCollider>();
+        mission.levelNumber = new GameObject("Number", typeof(Label)).GetComponent<Label>();
+        tile.SetActive(true);
+        mission.LevelName = "level2";
+        mission.State = LevelState.Unlocked;
+        int released = 0;
+        mission.ButtonUp += b => released++;
+
+        mission.observerCollider.OnTouchUp(new ObserverTouch());
+        Assert.True(mission.DrivePreviousLevelsFirst.activeSelf);
+        Assert.Equal(0, released);
+
+        RemotePrefsAgent.SetString("level2isLockedStateNormal", "unlocked");
+        mission.observerCollider.OnTouchUp(new ObserverTouch());
+        Assert.Equal(1, released);
+        Assert.Equal("level2", MissionsManager.instance.CurrentHighlightMission);
+        mission.LoadLevel();
+        EngineHost.Frame();
+        Assert.True(UnitySceneManager.CurrentSceneEquals(UnitySceneManager.GameSceneName));
+        Assert.Equal("level2", Settings.GameSettings.Instance.levelSettings.LevelName);
+    }
+
+    [Fact]
+    public void ChangedVolumesAreKeptInPrefsAndApplied()
+    {
+        Game.Reset();
+        AudioManager audio = new GameObject("Audio", typeof(AudioSource), typeof(AudioSource), typeof(AudioManager)).GetComponent<AudioManager>();
+        EngineHost.Frame();
+        audio.ChangeVolume(PrefNames.Sound, 0.3f);
+        audio.ChangeVolume(PrefNames.Music, 0.4f);
+        Assert.Equal(0.3f, AudioListener.volume);
+        Assert.Equal(0.4f, audio.GetComponents<AudioSource>()[0].volume);
+        Object.DestroyImmediate(audio.gameObject);
+
+        AudioManager again = new GameObject("Audio", typeof(AudioSource), typeof(AudioSource), typeof(AudioManager)).GetComponent<AudioManager>();
+        EngineHost.Frame();
+        Assert.Equal(0.3f, again.SoundVolume);
+        Assert.Equal(0.4f, again.GetComponents<AudioSource>()[0].volume);
+        Assert.True(again.GetComponents<AudioSource>()[0].loop);
+    }
+
+    [Fact]
+    public void TheShadowBiasFollowsTheLevelsVehicleOnTheLowestTier()
+    {
+        Game.Reset();
+        UnityEngine.Graphics.activeTier = UnityEngine.Rendering.GraphicsTier.Tier1;
+        Settings.GameSettings.Instance.levelSettings.VehicleType = VehicleType.Car2;
+        GameObject sun = new GameObject("Sun");
+        sun.SetActive(false);
+        sun.AddComponent<Light>().shadowBias = 0.05f;
+        sun.AddComponent<ChangeShadowBiasVehicleDepending>().settings = new[]
+        {
+            new CarSettingBiasValue { carSetting = VehicleType.Car1, biasValue = 0.5f },
+            new CarSettingBiasValue { carSetting = VehicleType.Car2, biasValue = 0.7f }
+        };
+        sun.SetActive(true);
+        new GameObject("Game", typeof(ParkingGame.Gameplay.GameManager));
+        EngineHost.Frame();
+        Assert.Equal(0.7f, sun.GetComponent<Light>().shadowBias);
+
+        Settings.GameSettings.Instance.levelSettings.VehicleType = VehicleType.Car3;
+        ParkingGame.Gameplay.GameManager.Instance.LoadLevel();
+        Assert.Equal(0.05f, sun.GetComponent<Light>().shadowBias);
+    }
+
+    [Fact]
+    public void ObjectsShowForTheirVehicleAndHideInTheirMode()
+    {
+        Game.Reset();
+        Settings.GameSettings.Instance.levelSettings.VehicleType = VehicleType.Car1;
+        GameObject[] objects = new GameObject[3];
+        for (int i = 0; i < objects.Length; i++)
+        {
+            objects[i] = new GameObject("Object" + i);
+            objects[i].SetActive(false);
+        }
+        objects[0].AddComponent<EnableObjectForVehicle>().vehicles = new[] { VehicleType.Car1 };
+        objects[1].AddComponent<EnableObjectForVehicle>().vehicles = new[] { VehicleType.Car0, VehicleType.Car2 };
+        objects[2].AddComponent<DisableObjectInMode>().gameMode = new[] { GameMode.CarWash, GameMode.Parking };
+        foreach (GameObject o in objects) o.SetActive(true);
+
+        Assert.True(objects[0].activeSelf);
+        Assert.False(objects[1].activeSelf);
+        Assert.False(objects[2].activeSelf);
+    }
+}
