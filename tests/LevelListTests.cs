@@ -180,4 +180,47 @@ public class LevelListTests
         Assert.False(objects[1].activeSelf);
         Assert.False(objects[2].activeSelf);
     }
+
+    [Fact]
+    public void TheSkipButtonShowsOnlyOnceTheNextLevelIsOpen()
+    {
+        Game.Reset();
+        ParkingGame.Gameplay.GameManager game = new GameObject("Game", typeof(ParkingGame.Gameplay.GameManager)).GetComponent<ParkingGame.Gameplay.GameManager>();
+        GameObject skip = new GameObject("Skip", typeof(SkipButtonDisabler));
+        skip.GetComponent<SkipButtonDisabler>().state = true;
+        EngineHost.Frame();
+
+        game.FinishGame(ParkingGame.Gameplay.GameResult.Failed);
+        Assert.False(skip.activeSelf);
+        game.RestartGame();
+        game.FinishGame(ParkingGame.Gameplay.GameResult.Complete);
+        Assert.True(skip.activeSelf);
+    }
+
+    [Fact]
+    public void FontLayoutWrapsWordsToItsWidthAndShrinksPastItsRows()
+    {
+        Game.Reset();
+        exSpriteFontLayout layout = new GameObject("Text", typeof(exSpriteFont), typeof(exSpriteFontLayout)).GetComponent<exSpriteFontLayout>();
+        layout.MaxWidth = 100f;
+        layout.maxRows = 2;
+        EngineHost.Frame();
+
+        layout.SetText("aaa bbb cc dd");
+        Assert.Equal("aaa \nbbb \ncc dd", layout.text);
+        Assert.Equal(3, layout.Rows);
+        Assert.Equal(2f / 3f, layout.SetFontScale().x, 4);
+    }
+
+    [Fact]
+    public void ChangingTheDifficultyOfAOneLevelModeStartsThatLevel()
+    {
+        Game.Reset();
+        Settings.GameSettings.Instance.levelSettings.GameMode = GameMode.Sandbox;
+        BuildList();
+        Settings.GameSettings.Instance.levelSettings.GameDifficulty = GameDifficulty.Hard;
+        EngineHost.Frame();
+        Assert.True(UnitySceneManager.CurrentSceneEquals(UnitySceneManager.GameSceneName));
+        Assert.Equal("sandbox", Settings.GameSettings.Instance.levelSettings.LevelName);
+    }
 }
