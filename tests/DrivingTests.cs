@@ -139,6 +139,32 @@ public class DrivingTests
     }
 
     [Fact]
+    public void ALevelRestartRecordsAnewFromTheStart()
+    {
+        Game.Reset();
+        GameStateRecorder recorder = new GameObject("Recorder", typeof(GameStateRecorder)).GetComponent<GameStateRecorder>();
+        new GameObject("Wash", typeof(CarWash));
+        CarWashCarController car = new GameObject("Car", typeof(Rigidbody), typeof(CarWashCarController), typeof(CarWashControllerStateRecorder)).GetComponent<CarWashCarController>();
+        car.currentCarWashState = CarWash.CarWashState.Washing;
+        GameManager game = new GameObject("Game", typeof(GameManager)).GetComponent<GameManager>();
+        for (int i = 1; i <= 30; i++)
+        {
+            car.transform.position = new Vector3(i, 0f, 0f);
+            EngineHost.Frame();
+        }
+
+        game.RestartGame();
+        for (int i = 1; i <= 10; i++)
+        {
+            car.transform.position = new Vector3(-i, 0f, 0f);
+            EngineHost.Frame();
+        }
+        recorder.StartRewind();
+        recorder.SetFrame(0.05f);
+        Assert.Equal(-2.5f, car.transform.position.x, 2);
+    }
+
+    [Fact]
     public void TheCameraPanTurnsTheCameraUntilItEnds()
     {
         Game.Reset();

@@ -82,12 +82,16 @@ namespace ParkingGame.Gameplay
             if (LevelDataReloaded != null) LevelDataReloaded();
         }
 
-        /// <summary>Sets the level up again: finds the scene's vehicle and waits for StartGame.</summary>
+        /// <summary>Sets the level up again: restarts the rewind recording, finds the scene's vehicle and waits for StartGame.</summary>
         public void LoadLevel()
         {
             GameState = GameState.Loading;
             GameResult = GameResult.None;
             LevelTime = 0f;
+            if (GameStateRecorder.Instance != null)
+            {
+                GameStateRecorder.Instance.Reset();
+            }
             if (LevelLoaded != null) LevelLoaded();
             Vehicle = FindObjectOfType<Vehicle>();
             if (Vehicle != null)

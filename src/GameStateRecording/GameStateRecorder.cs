@@ -229,13 +229,32 @@ public abstract class IntervalFrameRecorder<T> : MonoBehaviour, IObjectStateReco
         lastRecordTime = float.NegativeInfinity;
     }
 
-    /// <summary>Takes a frame once recordInterval has passed since the last one.</summary>
+    /// <summary>
+    /// Takes a frame once recordInterval has passed since the last one; a clock set back (a reset)
+    /// drops the frames after it first.
+    /// </summary>
     public virtual void RecordFrame(float time)
     {
+        if (time < lastRecordTime)
+        {
+            DropFramesFrom(time);
+        }
         if (time - lastRecordTime >= recordInterval)
         {
             Record(time);
         }
+    }
+
+    private void DropFramesFrom(float time)
+    {
+        foreach (T record in Records)
+        {
+            if (record.FrameTime >= time)
+            {
+                record.FrameTime = -1f;
+            }
+        }
+        lastRecordTime = float.NegativeInfinity;
     }
 
     private void Record(float time)
@@ -285,17 +304,11 @@ public abstract class IntervalFrameRecorder<T> : MonoBehaviour, IObjectStateReco
         Record(time);
     }
 
-    /// <summary>Drops the frames after the time and records on from it.</summary>
+    /// <summary>Drops the frames from the time on and records on from it.</summary>
     public virtual void StopRewind(float time)
     {
         SetFrame(time);
-        foreach (T record in Records)
-        {
-            if (record.FrameTime > time)
-            {
-                record.FrameTime = -1f;
-            }
-        }
+        DropFramesFrom(time);
         Record(time);
     }
 
