@@ -58,12 +58,15 @@ namespace IAP
         }
     }
 
-    /// <summary>Buys its item with the saved currency only, never with real money.</summary>
+    /// <summary>Buys its item with the saved currency only, never with real money, and only when it is affordable.</summary>
     public class CurrencyOnlyCondition : IAPCondition
     {
         protected override void HandleButtonUp(Button sender)
         {
-            StoreManager.Instance.TryCurrencyPurchase(itemID);
+            if (StoreManager.Instance.CanAffordCurrencyPurchase(itemID))
+            {
+                StoreManager.Instance.TryCurrencyPurchase(itemID);
+            }
         }
     }
 
