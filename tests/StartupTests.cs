@@ -1,4 +1,7 @@
+using System;
 using System.Linq;
+using System.Reflection;
+using IAP;
 using ParkingGame.Gameplay;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -106,5 +109,47 @@ public class StartupTests
         Assert.Equal("5", crashed.parameters["Level"]);
         Assert.Equal("CarWash_level2", crashed.parameters["GameMode_Level"]);
         Assert.Contains(PluginManager.LoggedEvents, e => e.name == "STARTED");
+    }
+
+    [Fact]
+    public void AnAdsOnlyElementHidesOnceNoAdsIsBought()
+    {
+        Game.Reset();
+        typeof(PluginManager.Store).GetField("PaymentsApproved", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
+        PluginManager.Store.InitInapps(Enum.GetNames(typeof(IAPItemID)));
+        GameObject banner = new GameObject("AdsBanner");
+        banner.SetActive(false);
+        banner.AddComponent<ShowElementWithAds>().stateWithAds = true;
+        banner.SetActive(true);
+        Assert.True(EngineHost.RunUntil(() => ApplicationInitialization.IsInitialized, 10));
+        Assert.True(banner.activeSelf);
+
+        StoreManager.Instance.TryPurchuase(IAPItemID.iap_no_ads);
+        for (int popup = 0; popup < 2; popup++)
+        {
+            Assert.True(EngineHost.RunUntil(() => PluginManager.CurrentPopup != null, 10));
+            PluginManager.ClickPopupButton(0);
+        }
+        Assert.False(banner.activeSelf);
+    }
+
+    [Fact]
+    public void AVideoElementFollowsOnlyItsOwnAdVariant()
+    {
+        Game.Reset();
+        GameObject watchVideo = new GameObject("WatchVideo");
+        watchVideo.SetActive(false);
+        watchVideo.AddComponent<ShowElementWithVideoAdAvailable>().stateWithVideoAdSupport = true;
+        watchVideo.SetActive(true);
+        Assert.True(EngineHost.RunUntil(() => ApplicationInitialization.IsInitialized, 10));
+        Assert.False(watchVideo.activeSelf);
+
+        VideoAdRequest.SetVideoAdAvailable(VideoAdRequest.VideoAdVariant.CURRENCY, true);
+        VideoAdRequest.SetVideoAdAvailable(VideoAdRequest.VideoAdVariant.CRASH, true);
+        Assert.True(watchVideo.activeSelf);
+        VideoAdRequest.SetVideoAdAvailable(VideoAdRequest.VideoAdVariant.CURRENCY, false);
+        Assert.True(watchVideo.activeSelf);
+        VideoAdRequest.SetVideoAdAvailable(VideoAdRequest.VideoAdVariant.CRASH, false);
+        Assert.False(watchVideo.activeSelf);
     }
 }
