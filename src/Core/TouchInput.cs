@@ -36,17 +36,7 @@ public class DragObserver : MonoBehaviour
 {
     private static DragObserver instance;
 
-    public static DragObserver Instance
-    {
-        get
-        {
-            if (instance == null)
-            {
-                instance = FindObjectOfType<DragObserver>() ?? new GameObject("DragObserver").AddComponent<DragObserver>();
-            }
-            return instance;
-        }
-    }
+    public static DragObserver Instance { get { return SceneSingleton.Get(ref instance); } }
 
     public Camera cam;
     private readonly Dictionary<int, ObserverCollider> held = new Dictionary<int, ObserverCollider>();

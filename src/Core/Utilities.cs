@@ -51,6 +51,19 @@ public class CoroutineHost : MonoBehaviour
     }
 }
 
+/// <summary>The scene's one object of a manager type, found in the scene or created on first use.</summary>
+public static class SceneSingleton
+{
+    public static T Get<T>(ref T instance) where T : MonoBehaviour
+    {
+        if (instance == null)
+        {
+            instance = UnityEngine.Object.FindObjectOfType<T>() ?? new GameObject(typeof(T).Name).AddComponent<T>();
+        }
+        return instance;
+    }
+}
+
 public enum Sound { Bong, Button, EngineStart, EngineStop, Fail, Highscore, Lowscore, MineExplode, Proximity, Star1, Star2, Star3, Star4, Unlock, Vroom }
 
 [Serializable]

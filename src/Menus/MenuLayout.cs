@@ -115,17 +115,7 @@ public class PlacementManager : MonoBehaviour
 {
     private static PlacementManager instance;
 
-    public static PlacementManager Instance
-    {
-        get
-        {
-            if (instance == null)
-            {
-                instance = FindObjectOfType<PlacementManager>() ?? new GameObject("PlacementManager").AddComponent<PlacementManager>();
-            }
-            return instance;
-        }
-    }
+    public static PlacementManager Instance { get { return SceneSingleton.Get(ref instance); } }
 
     public static float ScreenWidth { get { return Screen.width; } }
     public static float ScreenHeight { get { return Screen.height; } }
@@ -156,17 +146,7 @@ public class DimmManager : MonoBehaviour
 {
     private static DimmManager instance;
 
-    public static DimmManager Instance
-    {
-        get
-        {
-            if (instance == null)
-            {
-                instance = FindObjectOfType<DimmManager>() ?? new GameObject("DimmManager").AddComponent<DimmManager>();
-            }
-            return instance;
-        }
-    }
+    public static DimmManager Instance { get { return SceneSingleton.Get(ref instance); } }
 
     public DimmLayer Dimmed { get; private set; }
 

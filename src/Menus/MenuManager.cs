@@ -12,17 +12,7 @@ public class MenuManager : MonoBehaviour
     private static MenuManager instance;
 
     /// <summary>The application's menu manager; it outlives scene loads and finds each scene's windows by name.</summary>
-    public static MenuManager Instance
-    {
-        get
-        {
-            if (instance == null)
-            {
-                instance = FindObjectOfType<MenuManager>() ?? new GameObject("MenuManager").AddComponent<MenuManager>();
-            }
-            return instance;
-        }
-    }
+    public static MenuManager Instance { get { return SceneSingleton.Get(ref instance); } }
 
     public event Action<MenuWindow> MenuOpen;
     public event Action<MenuWindow> MenuOpened;
