@@ -32,13 +32,12 @@ public class DrivingTests
         EngineHost.Frame();
     }
 
-    [Fact]
-    public void ALeverFollowsTheTouchAndSpringsBackOnRelease()
+    static AnalogBarController SteerBarInAGame()
     {
         Game.Reset();
         new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
         new GameObject("Game", typeof(GameManager));
-        AnalogBarController steer = Build<AnalogBarController>("SteerBar", bar =>
+        return Build<AnalogBarController>("SteerBar", bar =>
         {
             bar.type = AnalogBarController.AnalogBarControllerType.horizontal;
             bar.GetComponent<BoxCollider>().size = new Vector3(4f, 1f, 1f);
@@ -47,6 +46,12 @@ public class DrivingTests
             bar.barRedParent = Child(bar.transform, 0f, -1f);
             bar.barGreenParent = Child(bar.transform, 0f, -1f);
         }, typeof(BoxCollider), typeof(ObserverCollider));
+    }
+
+    [Fact]
+    public void ALeverFollowsTheTouchAndSpringsBackOnRelease()
+    {
+        AnalogBarController steer = SteerBarInAGame();
         AnalogBarController gas = Build<AnalogBarController>("GasBar", bar =>
         {
             bar.transform.position = new Vector3(5f, 0f, 0f);
@@ -81,18 +86,7 @@ public class DrivingTests
     [Fact]
     public void ALeverInsideTheDeadZoneSendsNothing()
     {
-        Game.Reset();
-        new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
-        new GameObject("Game", typeof(GameManager));
-        AnalogBarController steer = Build<AnalogBarController>("SteerBar", bar =>
-        {
-            bar.type = AnalogBarController.AnalogBarControllerType.horizontal;
-            bar.GetComponent<BoxCollider>().size = new Vector3(4f, 1f, 1f);
-            bar.leverTrans = Child(bar.transform, 0f, 0f);
-            bar.leverTrans_MAX = Child(bar.transform, 2f, 0f);
-            bar.barRedParent = Child(bar.transform, 0f, -1f);
-            bar.barGreenParent = Child(bar.transform, 0f, -1f);
-        }, typeof(BoxCollider), typeof(ObserverCollider));
+        AnalogBarController steer = SteerBarInAGame();
         EngineHost.Frame();
 
         Touch(new Vector3(0.1f, 0f, 0f), TouchPhase.Began);
