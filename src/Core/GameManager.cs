@@ -129,9 +129,7 @@ namespace ParkingGame.Gameplay
             }
             else
             {
-                int failed;
-                levelFailedCounters.TryGetValue(Level.LevelName ?? string.Empty, out failed);
-                levelFailedCounters[Level.LevelName ?? string.Empty] = failed + 1;
+                levelFailedCounters[Level.LevelName ?? string.Empty] = getLevelFailedCounter() + 1;
             }
             if (EndGameAnimationStarted != null) EndGameAnimationStarted();
             GameState = GameState.EndGameScreen;
