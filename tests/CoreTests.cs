@@ -87,6 +87,25 @@ public class CoreTests
     }
 
     [Fact]
+    public void TheCreditsRollMovesTheFirstTimeItsWindowOpens()
+    {
+        Game.Reset();
+        MenuWindow window = new GameObject("Credits", typeof(MenuWindow)).GetComponent<MenuWindow>();
+        Credits roll = new GameObject("Roll", typeof(Credits)).GetComponent<Credits>();
+        roll.transform.parent = window.transform;
+        roll.parent = new GameObject("Lines").transform;
+        roll.parent.parent = roll.transform;
+        roll.visibleArea = new Vector2(10f, 10f);
+        EngineHost.Frame();
+        Assert.False(window.gameObject.activeSelf);
+
+        MenuManager.Instance.OpenMenu("Credits");
+        float start = roll.parent.localPosition.y;
+        EngineHost.RunFrames(10);
+        Assert.True(roll.parent.localPosition.y > start);
+    }
+
+    [Fact]
     public void APopupOpensOverTheMenuAndANewMenuClosesBoth()
     {
         Game.Reset();

@@ -10,7 +10,7 @@ public class StoreTests
 {
     static StoreManager Store { get { return StoreManager.Instance; } }
 
-    static T MakeButton<T>() where T : ButtonCommand
+    internal static T MakeButton<T>() where T : ButtonCommand
     {
         var go = new GameObject(typeof(T).Name);
         go.AddComponent<ObserverCollider>();
@@ -18,10 +18,10 @@ public class StoreTests
         return go.AddComponent<T>();
     }
 
-    static void Press(Component c) { c.GetComponent<ObserverCollider>().OnTouchUp(new ObserverTouch()); }
+    internal static void Press(Component c) { c.GetComponent<ObserverCollider>().OnTouchUp(new ObserverTouch()); }
 
     // The app runs in its menu scene; the native store registers the products, as after the app's store init.
-    static void StoreReady(bool paid)
+    internal static void StoreReady(bool paid)
     {
         UnityEngine.SceneManagement.SceneManager.SetStartScene(UnitySceneManager.MenuSceneName);
         typeof(PluginManager.Store).GetField("PaymentsApproved", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, paid);
@@ -29,7 +29,7 @@ public class StoreTests
         EngineHost.RunFrames(2);
     }
 
-    static string AnswerPopup(int button)
+    internal static string AnswerPopup(int button)
     {
         Assert.True(EngineHost.RunUntil(() => PluginManager.CurrentPopup != null, 10));
         string title = PluginManager.CurrentPopup.Value.title;
@@ -43,13 +43,20 @@ public class StoreTests
         return LevelScoreDataManager.Instance.LoadModeScores(GameMode.Parking, GameDifficulty.Normal, VehicleType.Car1)[2].LevelState == LevelState.Unlocked;
     }
 
-    static MenuWindow Window(string name) { return new GameObject(name).AddComponent<MenuWindow>(); }
+    // A menu window inside the currency menus, with its close button.
+    static MenuWindow Window(string name, Component menus)
+    {
+        MenuWindow window = new GameObject(name).AddComponent<MenuWindow>();
+        window.transform.parent = menus.transform;
+        MakeButton<CloseMenuCommand>().transform.parent = window.transform;
+        return window;
+    }
 
     static CurrencyMenus BuildCurrencyMenus(string enoughMenu, string notEnoughMenu)
     {
         var menus = new GameObject("CurrencyMenus").AddComponent<CurrencyMenus>();
-        menus.EnoughCurrencyMenu = Window(enoughMenu);
-        menus.NotEnoughCurrencyMenu = Window(notEnoughMenu);
+        menus.EnoughCurrencyMenu = Window(enoughMenu, menus);
+        menus.NotEnoughCurrencyMenu = Window(notEnoughMenu, menus);
         menus.unlockCarCurrencyCondition = MakeButton<CurrencyOnlyCondition>();
         menus.unlockCarDisplayIAPCurrencyCount = menus.unlockCarCurrencyCondition.gameObject.AddComponent<DisplayIAPCurrencyCost>();
         menus.notEnoughCurrencyIAPCurrencyCount = new GameObject("Cost").AddComponent<DisplayIAPCurrencyCost>();
@@ -113,6 +120,20 @@ public class StoreTests
         Assert.Equal(200, Store.CurrencyCount);
         Assert.True(Store.ItemPurchuaseCheck(IAPItemID.iap_unlock_car_800));
         Assert.Equal(MenuWindow.MenuState.Closed, menus.EnoughCurrencyMenu.CurrentMenuState);
+    }
+
+    [Fact]
+    public void TheCloseButtonOfACurrencyMenuReportsNothingBought()
+    {
+        Game.Reset();
+        var menus = BuildCurrencyMenus(CurrencyMenus.CommonEnoughCurrencyMenuName, CurrencyMenus.CommonNotEnoughCurrencyMenuName);
+        int nothingBought = 0;
+        CurrencyMenus.NothingBought += () => nothingBought++;
+        Store.SetCurrencyCount(300);
+        CurrencyMenus.OpenCommon(VehicleType.Car2);
+        Press(menus.NotEnoughCurrencyMenu.GetComponentInChildren<CloseMenuCommand>());
+        Assert.Equal(MenuWindow.MenuState.Closed, menus.NotEnoughCurrencyMenu.CurrentMenuState);
+        Assert.Equal(1, nothingBought);
     }
 
     [Fact]

@@ -4,6 +4,7 @@
  * MenuOpen/MenuOpened and MenuClose/MenuClosed events, and opened windows are kept in WindowsCycle.
  */
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -120,7 +121,8 @@ public class MenuManager : MonoBehaviour
 
 /// <summary>
 /// A menu screen; its GameObject is shown while the window is open. Windows start closed and are
-/// known to the MenuManager from their Awake until they are destroyed.
+/// known to the MenuManager from their Awake until they are destroyed; a window not opened by then
+/// is hidden at the end of its first frame, once the scripts inside it have started.
 /// </summary>
 public class MenuWindow : MonoBehaviour
 {
@@ -131,7 +133,15 @@ public class MenuWindow : MonoBehaviour
     private void Awake()
     {
         Windows.Add(this);
-        gameObject.SetActive(false);
+    }
+
+    private IEnumerator Start()
+    {
+        yield return new WaitForEndOfFrame();
+        if (CurrentMenuState == MenuState.Closed)
+        {
+            gameObject.SetActive(false);
+        }
     }
 
     private void OnDestroy()
