@@ -44,11 +44,12 @@ public class CoreTests
     {
         Game.Reset();
         GameManager game = StartLevel("level2");
-        int failedBefore = game.getLevelFailedCounter();
         game.StartGame();
         game.FinishGame(GameResult.Failed);
 
-        Assert.Equal(failedBefore + 1, game.getLevelFailedCounter());
+        Assert.Equal(1, game.getLevelFailedCounter());
+        Settings.GameSettings.Instance.levelSettings.GameMode = GameMode.CarWash;
+        Assert.Equal(0, game.getLevelFailedCounter());
         LevelScoreDataManager.Instance.ClearScoresCache();
         List<LevelScoreData> scores = LevelScoreDataManager.Instance.LoadModeScores(GameMode.Parking, GameDifficulty.Normal, VehicleType.Car0);
         Assert.Equal(0, scores[1].StarCount);

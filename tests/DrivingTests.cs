@@ -190,12 +190,11 @@ public class DrivingTests
         Assert.Equal(11.8f, freeMove.Yaw, 3);
     }
 
-    [Fact]
-    public void TheParkingTargetIsPlacedForTheLoadedVehicle()
+    static VehicleVisualPlacementCabinOnly ParkingLevelWithFourWaypoints(out WaypointManager waypoints)
     {
         Game.Reset();
         new GameObject("Recorder", typeof(GameStateRecorder));
-        WaypointManager waypoints = new GameObject("Waypoints", typeof(WaypointManager)).GetComponent<WaypointManager>();
+        waypoints = new GameObject("Waypoints", typeof(WaypointManager)).GetComponent<WaypointManager>();
         for (int i = 0; i < 4; i++)
         {
             Waypoint waypoint = new GameObject("Waypoint", typeof(Waypoint)).GetComponent<Waypoint>();
@@ -212,6 +211,13 @@ public class DrivingTests
             placement.fixedFinishMarker = new GameObject("Marker");
         });
         EngineHost.Frame();
+        return target;
+    }
+
+    [Fact]
+    public void TheParkingTargetIsPlacedForTheLoadedVehicle()
+    {
+        VehicleVisualPlacementCabinOnly target = ParkingLevelWithFourWaypoints(out WaypointManager waypoints);
 
         BoxCollider trigger = target.cabOutline.GetComponent<BoxCollider>();
         Assert.Equal(new Vector3(2f, 2f, 6f), trigger.size);
@@ -227,6 +233,19 @@ public class DrivingTests
         GameStateRecorder.Instance.StartRewind();
         GameStateRecorder.Instance.StopRewind();
         Assert.True(marker.activeSelf);
+    }
+
+    [Fact]
+    public void ARestartedLevelStartsFromTheFirstWaypointWithoutTheFinishMarker()
+    {
+        VehicleVisualPlacementCabinOnly target = ParkingLevelWithFourWaypoints(out WaypointManager waypoints);
+        GameObject marker = target.transform.Find("Marker(Clone)").gameObject;
+        foreach (Waypoint waypoint in waypoints.Waypoints) waypoints.Visit(waypoint);
+        Assert.True(waypoints.VisitedAll && marker.activeSelf);
+
+        GameManager.Instance.RestartGame();
+        Assert.Equal(0, waypoints.ActiveWaypointIndex);
+        Assert.False(marker.activeSelf);
     }
 
     [Fact]

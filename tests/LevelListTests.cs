@@ -136,12 +136,20 @@ public class LevelListTests
         Assert.True(again.GetComponents<AudioSource>()[0].loop);
     }
 
+    // The game scene as loaded from a level button: the GameManager first, the objects that hear its first load after it.
     [Fact]
-    public void TheShadowBiasFollowsTheLevelsVehicleOnTheLowestTier()
+    public void TheFirstLoadReachesTheObjectsAfterTheGameManagerWithTheShadowBiasOfTheVehicle()
     {
         Game.Reset();
         UnityEngine.Graphics.activeTier = UnityEngine.Rendering.GraphicsTier.Tier1;
         Settings.GameSettings.Instance.levelSettings.VehicleType = VehicleType.Car2;
+        Settings.GameSettings.Instance.levelSettings.LevelName = "level2";
+        StatsTrackingController.Instance.Init();
+        ParkingGame.Gameplay.GameManager game = new GameObject("Game", typeof(ParkingGame.Gameplay.GameManager)).GetComponent<ParkingGame.Gameplay.GameManager>();
+        GameObject skip = new GameObject("Skip");
+        skip.SetActive(false);
+        skip.AddComponent<SkipButtonDisabler>().state = true;
+        skip.SetActive(true);
         GameObject sun = new GameObject("Sun");
         sun.SetActive(false);
         sun.AddComponent<Light>().shadowBias = 0.05f;
@@ -151,12 +159,14 @@ public class LevelListTests
             new CarSettingBiasValue { carSetting = VehicleType.Car2, biasValue = 0.7f }
         };
         sun.SetActive(true);
-        new GameObject("Game", typeof(ParkingGame.Gameplay.GameManager));
+        new GameObject("Recorder", typeof(GameStateRecorder));
         EngineHost.Frame();
+        Assert.Equal(ParkingGame.Gameplay.GameState.Ready, game.GameState);
         Assert.Equal(0.7f, sun.GetComponent<Light>().shadowBias);
+        Assert.False(skip.activeSelf);
 
         Settings.GameSettings.Instance.levelSettings.VehicleType = VehicleType.Car3;
-        ParkingGame.Gameplay.GameManager.Instance.LoadLevel();
+        game.LoadLevel();
         Assert.Equal(0.05f, sun.GetComponent<Light>().shadowBias);
     }
 

@@ -99,6 +99,7 @@ public class StartupTests
         Settings.GameSettings.Instance.levelSettings.GameMode = GameMode.CarWash;
         Settings.GameSettings.Instance.levelSettings.LevelName = "level2";
         PluginAgents.StatsTrackingController.Instance.Init();
+        new GameObject("Recorder", typeof(GameStateRecorder));
         GameManager game = new GameObject("Game", typeof(GameManager)).GetComponent<GameManager>();
         EngineHost.Frame();
         game.StartGame();

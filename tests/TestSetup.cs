@@ -9,8 +9,8 @@ using Xunit;
 
 /// <summary>
 /// Starts each test on an empty world, as a fresh start of the game would: no objects, prefs or
-/// saved files, no listeners left on the game's static events, new stats, icon and score
-/// services, and the shop data read again.
+/// saved files, no listeners left on the game's static events, no failures counted, new stats,
+/// icon and score services, and the shop data read again.
 /// </summary>
 public static class Game
 {
@@ -30,6 +30,7 @@ public static class Game
         {
             service.GetField("instance", Fields | BindingFlags.Static).SetValue(null, null);
         }
+        ((System.Collections.IDictionary)typeof(ParkingGame.Gameplay.GameManager).GetField("levelFailedCounters", Fields | BindingFlags.Static).GetValue(null)).Clear();
         IAP.StoreManager.Instance.LoadStoreData();
         Settings.GameSettings.Instance.levelSettings.GameMode = GameMode.Parking;
         Settings.GameSettings.Instance.levelSettings.GameDifficulty = GameDifficulty.Normal;

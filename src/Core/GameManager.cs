@@ -4,10 +4,12 @@
  * level's unlock through LevelScoreDataManager.
  */
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using IAP;
 using ParkingGame.Levels;
 using ParkingGame.Scoring;
+using ParkingGame.Waypoints;
 using UnityEngine;
 
 namespace ParkingGame.Gameplay
@@ -45,15 +47,20 @@ namespace ParkingGame.Gameplay
 
         private Settings.LevelSettings Level { get { return Settings.GameSettings.Instance.levelSettings; } }
 
+        /// <summary>Failures are counted per mode and level, as modes share level names.</summary>
+        private string FailedCounterKey { get { return Level.GameMode + "_" + Level.LevelName; } }
+
         private void Awake()
         {
             Instance = this;
-            ReloadLevelData();
-            if (InstanceInit != null) InstanceInit();
         }
 
-        private void Start()
+        /// <summary>The first load waits a frame step, until every object of the scene has woken and started.</summary>
+        private IEnumerator Start()
         {
+            yield return null;
+            ReloadLevelData();
+            if (InstanceInit != null) InstanceInit();
             LoadLevel();
         }
 
@@ -82,12 +89,16 @@ namespace ParkingGame.Gameplay
             if (LevelDataReloaded != null) LevelDataReloaded();
         }
 
-        /// <summary>Sets the level up again: restarts the rewind recording, finds the scene's vehicle and waits for StartGame.</summary>
+        /// <summary>Sets the level up again: starts the waypoints from the first, restarts the rewind recording, finds the scene's vehicle and waits for StartGame.</summary>
         public void LoadLevel()
         {
             GameState = GameState.Loading;
             GameResult = GameResult.None;
             LevelTime = 0f;
+            if (WaypointManager.Instance != null)
+            {
+                WaypointManager.Instance.ResetWaypoints();
+            }
             if (GameStateRecorder.Instance != null)
             {
                 GameStateRecorder.Instance.Reset();
@@ -129,7 +140,7 @@ namespace ParkingGame.Gameplay
             }
             else
             {
-                levelFailedCounters[Level.LevelName ?? string.Empty] = getLevelFailedCounter() + 1;
+                levelFailedCounters[FailedCounterKey] = getLevelFailedCounter() + 1;
             }
             if (EndGameAnimationStarted != null) EndGameAnimationStarted();
             GameState = GameState.EndGameScreen;
@@ -186,7 +197,7 @@ namespace ParkingGame.Gameplay
         public int getLevelFailedCounter()
         {
             int failed;
-            levelFailedCounters.TryGetValue(Level.LevelName ?? string.Empty, out failed);
+            levelFailedCounters.TryGetValue(FailedCounterKey, out failed);
             return failed;
         }
     }

@@ -101,6 +101,12 @@ namespace ParkingGame.Waypoints
             instance = this;
         }
 
+        /// <summary>Starts the drive again from the first waypoint.</summary>
+        public void ResetWaypoints()
+        {
+            ActiveWaypointIndex = 0;
+        }
+
         public void Visit(Waypoint waypoint)
         {
             bool due = waypoint.index == ActiveWaypointIndex;

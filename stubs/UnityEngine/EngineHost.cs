@@ -215,7 +215,7 @@ namespace UnityEngine
             {
                 bool moved;
                 try { moved = c.Stack.Peek().MoveNext(); }
-                catch (Exception e) { Debug.LogException(e); moved = false; c.Stack.Clear(); }
+                catch (Exception e) { Debug.LogException(e); c.Stack.Clear(); break; }
                 if (c.Done) return;
                 if (!moved) { c.Stack.Pop(); continue; }
                 object current = c.Stack.Peek().Current;
