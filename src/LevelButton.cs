@@ -219,6 +219,7 @@ public class LevelButton : Button, ILevelButton
         // and only then does the base release handling run.
         if(state == LevelState.Locked)
         {
+            ChangeInAppHAndlersAttachment(true);
             UnlockLevel.Instance.OpenMenu(levelID);
         }
         else

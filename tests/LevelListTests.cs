@@ -85,6 +85,23 @@ public class LevelListTests
     }
 
     [Fact]
+    public void TheAllLevelsPackBoughtFromALockedLevelOpensEveryLevel()
+    {
+        Game.Reset();
+        LevelListManager list = BuildList();
+        IAP.IAPCondition buyAll = StoreTests.MakeButton<IAP.IAPCondition>();
+        buyAll.itemID = IAP.IAPItemID.iap_level_all;
+        foreach (bool paid in new[] { false, true })
+        {
+            StoreTests.StoreReady(paid);
+            Release(list.listElements[2]);
+            StoreTests.Press(buyAll);
+            while (EngineHost.RunUntil(() => PluginManager.CurrentPopup != null, 10)) PluginManager.ClickPopupButton(0);
+            Assert.Equal(paid, list.listElements.TrueForAll(b => b.State == LevelState.Unlocked));
+        }
+    }
+
+    [Fact]
     public void AnUnlockedMissionIsHighlightedAndLoadsTheGameScene()
     {
         Game.Reset();
