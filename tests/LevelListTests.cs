@@ -23,13 +23,14 @@ public class LevelListTests
         new GameObject("ApplicationInitialization", typeof(ApplicationInitialization));
         Assert.True(EngineHost.RunUntil(() => ApplicationInitialization.IsInitialized, 20));
         new GameObject("UnlockLevel", typeof(MenuWindow), typeof(UnlockLevel));
-        GameObject tile = new GameObject("Tile", typeof(BoundsObject), typeof(ObserverCollider), typeof(LevelButton));
+        GameObject tile = new GameObject("Tile", typeof(BoundsObject), typeof(BoxCollider), typeof(ObserverCollider), typeof(LevelButton));
         LevelButton button = tile.GetComponent<LevelButton>();
         button.stateParent = Children(tile.transform, 3);
         button.stars = Children(tile.transform, 3);
         button.levelNumber = new GameObject("Number", typeof(exSpriteFont)).GetComponent<exSpriteFont>();
         button.levelNumber.transform.parent = tile.transform;
-        button.icons = new LevelButton.CarIcon[0];
+        GameObject[] icons = Children(tile.transform, 2);
+        button.icons = new[] { new LevelButton.CarIcon { vehicle = VehicleType.Car0, icon = icons[0] }, new LevelButton.CarIcon { vehicle = VehicleType.Car1, icon = icons[1] } };
         tile.SetActive(false);
 
         GameObject listObject = new GameObject("LevelList");
@@ -40,6 +41,16 @@ public class LevelListTests
         listObject.SetActive(true);
         EngineHost.Frame();
         return list;
+    }
+
+    static void Swipe(float fromX, float toX)
+    {
+        foreach (var (x, phase) in new[] { (fromX, TouchPhase.Began), (toX, TouchPhase.Moved), (toX, TouchPhase.Ended) })
+        {
+            Input.SetTouches(new Touch { fingerId = 1, position = new Vector2(x, 360f), phase = phase });
+            EngineHost.Frame();
+        }
+        Input.SetTouches();
     }
 
     static void Release(Button button)
@@ -64,9 +75,40 @@ public class LevelListTests
         Assert.True(list.listElements[0].stars[1].activeSelf);
         Assert.False(list.listElements[0].stars[2].activeSelf);
         Assert.Equal(1, list.list.CurrentElement);
+        Assert.Equal(-1f, list.transform.localPosition.x);
 
         LevelScoreDataManager.Instance.SaveLevelScore(GameMode.Parking, GameDifficulty.Normal, VehicleType.Car0, 1, 80f);
         Assert.Equal(0, list.list.CurrentElement);
+    }
+
+    [Fact]
+    public void EachTileShowsOnlyTheIconOfItsLevelsVehicle()
+    {
+        Game.Reset();
+        LevelListManager list = BuildList();
+        LevelButton level1 = list.listElements[0], level3 = list.listElements[2];
+        Assert.True(level1.icons[0].icon.activeSelf);
+        Assert.False(level1.icons[1].icon.activeSelf);
+        Assert.False(level3.icons[0].icon.activeSelf);
+        Assert.True(level3.icons[1].icon.activeSelf);
+        Assert.Same(level3.transform, level3.icons[1].icon.transform.parent);
+        Assert.All(list.listElement.GetComponent<LevelButton>().icons, icon => Assert.True(icon.icon.activeSelf));
+    }
+
+    [Fact]
+    public void ASwipeAcrossTheTilesTurnsThePageWithoutLoadingALevel()
+    {
+        Game.Reset();
+        new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
+        new GameObject("DragObserver", typeof(DragObserver));
+        LevelListManager list = BuildList();
+        Swipe(640f, 540f);
+        Assert.Equal(1, list.list.CurrentElement);
+        Assert.Equal(-1f, list.transform.localPosition.x);
+        Swipe(640f, 740f);
+        Swipe(640f, 740f);
+        Assert.Equal(0, list.list.CurrentElement);
+        Assert.True(UnitySceneManager.CurrentSceneEquals(UnitySceneManager.MenuSceneName));
     }
 
     [Fact]

@@ -1,7 +1,7 @@
 /*
  * Touch input: DragObserver reads the screen's touches each frame through its camera and tells the
  * ObserverCollider under a new touch when it goes down, and the same collider when that finger
- * lifts or is cancelled.
+ * lifts or is cancelled; a finger that lifts after dragging further than dragDistance cancels.
  */
 using System.Collections.Generic;
 using UnityEngine;
@@ -39,7 +39,10 @@ public class DragObserver : MonoBehaviour
     public static DragObserver Instance { get { return SceneSingleton.Get(ref instance); } }
 
     public Camera cam;
+    /// <summary>Screen pixels a finger may move before its release is a drag, not a tap.</summary>
+    public float dragDistance = 20f;
     private readonly Dictionary<int, ObserverCollider> held = new Dictionary<int, ObserverCollider>();
+    private readonly Dictionary<int, Vector2> starts = new Dictionary<int, Vector2>();
 
     public Camera Cam { get { return cam != null ? cam : Camera.main; } }
 
@@ -57,6 +60,7 @@ public class DragObserver : MonoBehaviour
                     if (candidate.Contains(point))
                     {
                         held[touch.fingerId] = candidate;
+                        starts[touch.fingerId] = touch.position;
                         candidate.OnTouchDown(observerTouch);
                         break;
                     }
@@ -65,7 +69,7 @@ public class DragObserver : MonoBehaviour
             else if ((touch.phase == TouchPhase.Ended || touch.phase == TouchPhase.Canceled) && held.TryGetValue(touch.fingerId, out collider))
             {
                 held.Remove(touch.fingerId);
-                if (touch.phase == TouchPhase.Ended) collider.OnTouchUp(observerTouch);
+                if (touch.phase == TouchPhase.Ended && (touch.position - starts[touch.fingerId]).magnitude <= dragDistance) collider.OnTouchUp(observerTouch);
                 else collider.OnTouchCancel(observerTouch);
             }
         }

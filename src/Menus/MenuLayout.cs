@@ -29,6 +29,7 @@ public abstract class GridListManager : MonoBehaviour
         Bounds bounds = GetBounds();
         int capacity = grids.Count > 0 && grids[0].GridCapacity > 0 ? grids[0].GridCapacity : elements.Length;
         int columns = grids.Count > 0 && grids[0].columns > 0 ? grids[0].columns : capacity;
+        list.SetContent(transform, columns * bounds.size.x);
         for (int i = 0; i < elements.Length; i++)
         {
             int page = capacity > 0 ? i / capacity : 0;
@@ -64,7 +65,10 @@ public class ListGrid
     public int GridCapacity { get { return columns * rows; } }
 }
 
-/// <summary>The pages of a list and the colliders whose touches drag it.</summary>
+/// <summary>
+/// The pages of a list and the colliders whose touches drag it: the current page is the one in
+/// view, and a horizontal swipe across the colliders turns to the next or previous page.
+/// </summary>
 [Serializable]
 public class PagedList
 {
@@ -72,9 +76,29 @@ public class PagedList
     public int CurrentElement { get; private set; }
     public readonly List<ObserverCollider> colliders = new List<ObserverCollider>();
 
+    private readonly Dictionary<int, Vector2> touchStarts = new Dictionary<int, Vector2>();
+    private Transform content;
+    private Vector3 contentOrigin;
+    private float pageWidth;
+
+    /// <summary>The transform that holds the pages side by side, moved by whole pages of the given width.</summary>
+    public void SetContent(Transform pages, float width)
+    {
+        if (content != pages)
+        {
+            content = pages;
+            contentOrigin = pages.localPosition;
+        }
+        pageWidth = width;
+    }
+
     public void SetCurrentElement(int index)
     {
         CurrentElement = Mathf.Clamp(index, 0, Mathf.Max(0, PageCount - 1));
+        if (content != null)
+        {
+            content.localPosition = contentOrigin - Vector3.right * (CurrentElement * pageWidth);
+        }
     }
 
     public void AddColliderEvents(ObserverCollider collider)
@@ -82,12 +106,37 @@ public class PagedList
         if (collider != null && !colliders.Contains(collider))
         {
             colliders.Add(collider);
+            collider.TouchDown += HandleTouchDown;
+            collider.TouchCancel += HandleTouchCancel;
         }
     }
 
     public void RemoveColliderEvents(ObserverCollider collider)
     {
-        colliders.Remove(collider);
+        if (colliders.Remove(collider))
+        {
+            collider.TouchDown -= HandleTouchDown;
+            collider.TouchCancel -= HandleTouchCancel;
+        }
+    }
+
+    private void HandleTouchDown(ObserverTouch touch)
+    {
+        touchStarts[touch.fingerId] = touch.position;
+    }
+
+    /// <summary>A drag ends in a cancel: one mostly to the left shows the next page, to the right the previous.</summary>
+    private void HandleTouchCancel(ObserverTouch touch)
+    {
+        Vector2 start;
+        if (touchStarts.Remove(touch.fingerId, out start))
+        {
+            Vector2 move = touch.position - start;
+            if (Mathf.Abs(move.x) > Mathf.Abs(move.y))
+            {
+                SetCurrentElement(CurrentElement + (move.x < 0f ? 1 : -1));
+            }
+        }
     }
 }
 

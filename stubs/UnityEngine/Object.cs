@@ -83,24 +83,41 @@ namespace UnityEngine
             {
                 if (!(value is Component c) || c is Transform) continue;
                 for (Type t = c.GetType(); t != typeof(Component); t = t.BaseType)
-                    foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    {
-                        object v = f.GetValue(c);
-                        if (v != null && map.TryGetValue(v, out object mapped)) f.SetValue(c, mapped);
-                        else if (v is Object[] refs)
-                        {
-                            // An array of references into the copied hierarchy points into the copy.
-                            Object[] remapped = (Object[])refs.Clone();
-                            for (int i = 0; i < remapped.Length; i++)
-                                if (remapped[i] is object r && map.TryGetValue(r, out object m)) remapped[i] = (Object)m;
-                            f.SetValue(c, remapped);
-                        }
-                    }
+                    RemapFields(c, t, map);
             }
             copy.transform.SetParent(parent, false);
             copy.name = source.name + "(Clone)";
             copy.Activate(parent == null || parent.gameObject.activeInHierarchy);
             return (Object)map[original];
+        }
+
+        static void RemapFields(object target, Type type, Dictionary<object, object> map)
+        {
+            foreach (FieldInfo f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                f.SetValue(target, Remap(f.GetValue(target), map));
+        }
+
+        // A reference into the copied hierarchy points into the copy; an array of such references
+        // or of serializable objects is copied by value, its entries remapped in turn.
+        static object Remap(object v, Dictionary<object, object> map)
+        {
+            if (v == null) return null;
+            if (map.TryGetValue(v, out object mapped)) return mapped;
+            if (v is Array a && (typeof(Object).IsAssignableFrom(a.GetType().GetElementType()) || IsSerializableObject(a.GetType().GetElementType())))
+            {
+                Array copy = (Array)a.Clone();
+                for (int i = 0; i < copy.Length; i++) copy.SetValue(Remap(copy.GetValue(i), map), i);
+                return copy;
+            }
+            if (!IsSerializableObject(v.GetType())) return v;
+            object entry = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(v, null);
+            for (Type t = v.GetType(); t != typeof(object); t = t.BaseType) RemapFields(entry, t, map);
+            return entry;
+        }
+
+        static bool IsSerializableObject(Type type)
+        {
+            return type.IsClass && type.IsDefined(typeof(SerializableAttribute), false) && type.Assembly != typeof(object).Assembly && !typeof(Object).IsAssignableFrom(type);
         }
 
         static GameObject CopyHierarchy(GameObject source, Dictionary<object, object> map)
