@@ -90,6 +90,11 @@ public class StartupTests
         Assert.Empty(PluginManager.InteractiveIconPlaces);
         MenuManager.Instance.CloseMenu("Settings");
         Assert.Single(PluginManager.InteractiveIconPlaces);
+
+        StoreManager.Instance.TryPurchuase(IAPItemID.iap_no_ads);
+        Assert.Empty(PluginManager.InteractiveIconPlaces);
+        while (EngineHost.RunUntil(() => PluginManager.CurrentPopup != null, 10)) PluginManager.ClickPopupButton(0);
+        Assert.Single(PluginManager.InteractiveIconPlaces);
     }
 
     [Fact]
@@ -110,6 +115,18 @@ public class StartupTests
         Assert.Equal("5", crashed.parameters["Level"]);
         Assert.Equal("CarWash_level2", crashed.parameters["GameMode_Level"]);
         Assert.Contains(PluginManager.LoggedEvents, e => e.name == "STARTED");
+    }
+
+    [Fact]
+    public void TheGameCenterElementFollowsASignedInPlayer()
+    {
+        Game.Reset();
+        PM.Social.SocialPlatform.PlayerSignedIn = true;
+        GameObject noLeaderboards = new GameObject("NoLeaderboards");
+        noLeaderboards.AddComponent<ShowElementWithGameCenterAvailable>().stateWithGameCenter = false;
+        Assert.True(EngineHost.RunUntil(() => ApplicationInitialization.IsInitialized, 10));
+        Assert.True(PM.Social.SocialPlatform.IsAuthenticated);
+        Assert.False(noLeaderboards.activeSelf);
     }
 
     [Fact]

@@ -38,6 +38,7 @@ public class NativeLayer : MonoBehaviour
         instance = null;
         PluginManager.Reset();
         ValtaRo.SDK.NativeDataStorage.Reset();
+        PM.Social.SocialPlatform.Reset();
         PM.Utils.EtceteraWrapper.ActivityViewVisible = false;
     }
 }

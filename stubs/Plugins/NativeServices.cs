@@ -1,8 +1,8 @@
 /*
  * Stand-ins for the native services under the plug-in layer: the device's save storage that syncs
  * with the cloud (ValtaRo.SDK.NativeDataStorage), the activity spinner (EtceteraWrapper), the app's
- * native utilities (Valtanix.Native) and the social sign-in service (PM.Social), which is not
- * available here.
+ * native utilities (Valtanix.Native) and the social sign-in service (PM.Social), where only the
+ * host can have a player signed in.
  */
 using System;
 using UnityEngine;
@@ -66,10 +66,13 @@ namespace Valtanix.Native
 
 namespace PM.Social
 {
-    /// <summary>The platform's sign-in and leaderboards; no account can sign in here.</summary>
+    /// <summary>The platform's sign-in and leaderboards; sign-in succeeds only once the host has signed a player in.</summary>
     public static class SocialPlatform
     {
         public static bool IsAuthenticated { get; private set; }
-        public static void Authenticate(Action<bool> done) { IsAuthenticated = false; done?.Invoke(false); }
+        /// <summary>Set by the host: a player is signed in on the device.</summary>
+        public static bool PlayerSignedIn;
+        public static void Authenticate(Action<bool> done) { IsAuthenticated = PlayerSignedIn; done?.Invoke(PlayerSignedIn); }
+        internal static void Reset() { IsAuthenticated = PlayerSignedIn = false; }
     }
 }

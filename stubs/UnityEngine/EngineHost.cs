@@ -89,7 +89,7 @@ namespace UnityEngine
                 Resume(c => c.Waiting is WaitForFixedUpdate);
             }
             foreach (Behaviour b in LiveBehaviours()) if (b.started && b.isActiveAndEnabled) Call(b, "Update");
-            Resume(c => c.Waiting == null
+            Resume(c => !(c.Waiting is YieldInstruction)
                 || (c.Waiting is WaitForSeconds && Time.time >= c.WaitUntilTime)
                 || (c.Waiting is WaitForSecondsRealtime && Time.realtimeSinceStartup >= c.WaitUntilTime)
                 || (c.Waiting is Coroutine inner && inner.Done));
