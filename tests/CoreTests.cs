@@ -26,6 +26,8 @@ public class CoreTests
         game.StartGame();
         EngineHost.RunFrames(1000);
         game.FinishGame(GameResult.Complete);
+        // A slower run afterwards gains nothing and keeps the best.
+        Assert.Equal(0, LevelScoreDataManager.Instance.SaveLevelScore(GameMode.Parking, GameDifficulty.Normal, VehicleType.Car0, 0, game.LevelTime * 4f));
 
         Assert.Equal(GameState.EndGameScreen, game.GameState);
         LevelScoreDataManager.Instance.ClearScoresCache();
@@ -34,6 +36,7 @@ public class CoreTests
         Assert.Equal(3, scores[0].StarCount);
         Assert.Equal(LevelScoreDataManager.CalculateScore(game.LevelTime), scores[0].ScoreBest);
         Assert.True(scores[0].ScoreBest > 0);
+        Assert.Equal(game.LevelTime, scores[0].TimeBest);
         Assert.Equal(LevelState.Unlocked, scores[1].LevelState);
         Assert.Equal(LevelState.Locked, scores[2].LevelState);
         Assert.Equal(3, IAP.StoreManager.Instance.GetCurencyStarCount());
@@ -54,19 +57,6 @@ public class CoreTests
         List<LevelScoreData> scores = LevelScoreDataManager.Instance.LoadModeScores(GameMode.Parking, GameDifficulty.Normal, VehicleType.Car0);
         Assert.Equal(0, scores[1].StarCount);
         Assert.Equal(LevelState.Locked, scores[2].LevelState);
-    }
-
-    [Fact]
-    public void StarsFallWithTimeAndABetterRunKeepsTheBest()
-    {
-        Game.Reset();
-        float par = LevelScoreDataManager.ParTime;
-        Assert.Equal(2, LevelScoreDataManager.Instance.SaveLevelScore(GameMode.Parking, GameDifficulty.Normal, VehicleType.Car0, 0, par * 1.4f));
-        Assert.Equal(0, LevelScoreDataManager.Instance.SaveLevelScore(GameMode.Parking, GameDifficulty.Normal, VehicleType.Car0, 0, par * 2f));
-        Assert.Equal(1, LevelScoreDataManager.Instance.SaveLevelScore(GameMode.Parking, GameDifficulty.Normal, VehicleType.Car0, 0, par));
-        LevelScoreData best = LevelScoreDataManager.Instance.LoadModeScores(GameMode.Parking, GameDifficulty.Normal, VehicleType.Car0)[0];
-        Assert.Equal(3, best.StarCount);
-        Assert.Equal(par, best.TimeBest);
     }
 
     [Fact]

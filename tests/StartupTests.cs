@@ -1,6 +1,4 @@
-using System;
 using System.Linq;
-using System.Reflection;
 using IAP;
 using ParkingGame.Gameplay;
 using UnityEngine;
@@ -127,28 +125,6 @@ public class StartupTests
         Assert.True(EngineHost.RunUntil(() => ApplicationInitialization.IsInitialized, 10));
         Assert.True(PM.Social.SocialPlatform.IsAuthenticated);
         Assert.False(noLeaderboards.activeSelf);
-    }
-
-    [Fact]
-    public void AnAdsOnlyElementHidesOnceNoAdsIsBought()
-    {
-        Game.Reset();
-        typeof(PluginManager.Store).GetField("PaymentsApproved", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
-        PluginManager.Store.InitInapps(Enum.GetNames(typeof(IAPItemID)));
-        GameObject banner = new GameObject("AdsBanner");
-        banner.SetActive(false);
-        banner.AddComponent<ShowElementWithAds>().stateWithAds = true;
-        banner.SetActive(true);
-        Assert.True(EngineHost.RunUntil(() => ApplicationInitialization.IsInitialized, 10));
-        Assert.True(banner.activeSelf);
-
-        StoreManager.Instance.TryPurchuase(IAPItemID.iap_no_ads);
-        for (int popup = 0; popup < 2; popup++)
-        {
-            Assert.True(EngineHost.RunUntil(() => PluginManager.CurrentPopup != null, 10));
-            PluginManager.ClickPopupButton(0);
-        }
-        Assert.False(banner.activeSelf);
     }
 
     [Fact]

@@ -205,11 +205,16 @@ public class StoreTests
         StoreReady(true);
         var adSpot = new GameObject("AdSpot").AddComponent<ShowElementWithIAP>();
         adSpot.itemID = IAPItemID.iap_no_ads;
-        Assert.True(adSpot.gameObject.activeSelf);
+        GameObject adsBanner = new GameObject("AdsBanner");
+        adsBanner.SetActive(false);
+        adsBanner.AddComponent<ShowElementWithAds>().stateWithAds = true;
+        adsBanner.SetActive(true);
+        Assert.True(adSpot.gameObject.activeSelf && adsBanner.activeSelf);
         Store.TryPurchuase(IAPItemID.iap_unlock_all_cars);
         AnswerPopup(0);
         Assert.Equal("Purchase Successful", AnswerPopup(0));
         Assert.False(adSpot.gameObject.activeSelf);
+        Assert.False(adsBanner.activeSelf);
     }
 
     [Fact]
