@@ -90,8 +90,9 @@ public class StartupTests
         Assert.Single(PluginManager.InteractiveIconPlaces);
 
         StoreManager.Instance.TryPurchuase(IAPItemID.iap_no_ads);
+        Assert.True(EngineHost.RunUntil(() => PluginManager.CurrentPopup != null, 10));
         Assert.Empty(PluginManager.InteractiveIconPlaces);
-        while (EngineHost.RunUntil(() => PluginManager.CurrentPopup != null, 10)) PluginManager.ClickPopupButton(0);
+        do PluginManager.ClickPopupButton(0); while (EngineHost.RunUntil(() => PluginManager.CurrentPopup != null, 10));
         Assert.Single(PluginManager.InteractiveIconPlaces);
     }
 
