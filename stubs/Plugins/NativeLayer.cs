@@ -5,10 +5,7 @@
  */
 using System;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using UnityEngine;
-
-[assembly: InternalsVisibleTo("ParkingGame.Tests")]
 
 public class NativeLayer : MonoBehaviour
 {

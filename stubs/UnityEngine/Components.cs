@@ -11,9 +11,6 @@ namespace UnityEngine
 {
     public class Material : Object
     {
-        public Color color = Color.white;
-        public Material() { }
-        public Material(Material source) { color = source.color; name = source.name; textures = new Dictionary<string, Texture>(source.textures); }
         /// <summary>The texture slots of the material's shader; a slot exists once it has been set.</summary>
         readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
@@ -30,9 +27,7 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        public bool enabled = true;
         public Material material;
-        public Material sharedMaterial { get { return material; } set { material = value; } }
         /// <summary>Size of the drawn mesh before scaling; the host or the sprite text sets it.</summary>
         public Vector3 size = Vector3.one;
         public Bounds bounds { get { return new Bounds(transform.position, Vector3.Scale(size, transform.lossyScale)); } }
@@ -43,14 +38,11 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public Vector3 velocity;
-        public Vector3 angularVelocity;
         public bool isKinematic;
-        public float mass = 1f;
     }
 
     public class Collider : Component
     {
-        public bool enabled = true;
         public bool isTrigger;
         public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
     }
@@ -66,11 +58,7 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public float orthographicSize = 5f;
-        public bool orthographic = true;
         public static Camera main { get { return FindObjectsOfType<Camera>().FirstOrDefault(c => c.CompareTag("MainCamera")) ?? FindObjectOfType<Camera>(); } }
-        public float aspect { get { return (float)Screen.width / Screen.height; } }
-        public int pixelWidth { get { return Screen.width; } }
-        public int pixelHeight { get { return Screen.height; } }
 
         public Vector3 WorldToScreenPoint(Vector3 position)
         {
@@ -86,14 +74,9 @@ namespace UnityEngine
         }
     }
 
-    public enum LightShadows { None, Hard, Soft }
-
     public class Light : Behaviour
     {
         public float shadowBias = 0.05f;
-        public float intensity = 1f;
-        public LightShadows shadows;
-        public Color color = Color.white;
     }
 
     public struct AnimatorStateInfo
@@ -102,7 +85,6 @@ namespace UnityEngine
         public int shortNameHash;
         public float normalizedTime;
         public float length;
-        public bool IsName(string name) { return Animator.StringToHash(name) == fullPathHash || Animator.StringToHash(name) == shortNameHash; }
     }
 
     /// <summary>Plays one state per layer; a state's normalized time runs from 0 to 1 over its length.</summary>
@@ -167,17 +149,12 @@ namespace UnityEngine
     {
         public AudioClip clip;
         public float volume = 1f;
-        public float pitch = 1f;
         public bool loop;
-        public bool mute;
-        public bool playOnAwake = true;
         public bool ignoreListenerPause;
         public bool ignoreListenerVolume;
         public bool isPlaying { get; private set; }
         public void Play() { isPlaying = clip != null; }
-        public void PlayOneShot(AudioClip oneShot) { }
         public void Stop() { isPlaying = false; }
-        public void Pause() { isPlaying = false; }
         void Update() { if (isPlaying && !loop && clip != null && clip.length <= 0f) isPlaying = false; }
     }
 
@@ -186,19 +163,9 @@ namespace UnityEngine
         public static Rendering.GraphicsTier activeTier = Rendering.GraphicsTier.Tier3;
     }
 
-    public static class QualitySettings
-    {
-        public static int masterTextureLimit;
-        public static int GetQualityLevel() { return level; }
-        public static void SetQualityLevel(int index) { level = index; }
-        static int level;
-    }
-
     public static class SystemInfo
     {
         public static int systemMemorySize = 4096;
-        public static int processorCount = Environment.ProcessorCount;
-        public static string deviceModel = "Host";
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
@@ -209,38 +176,10 @@ namespace UnityEngine
     }
 
     [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
     [AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
     [AttributeUsage(AttributeTargets.Class)] public sealed class DisallowMultipleComponent : Attribute { }
 
-    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
-    public sealed class Space : Attribute
-    {
-        public readonly float height;
-        public Space() { height = 8f; }
-        public Space(float height) { this.height = height; }
-    }
-
-    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
-    public sealed class Header : Attribute
-    {
-        public readonly string header;
-        public Header(string header) { this.header = header; }
-    }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class Tooltip : Attribute
-    {
-        public readonly string tooltip;
-        public Tooltip(string tooltip) { this.tooltip = tooltip; }
-    }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class Range : Attribute
-    {
-        public readonly float min, max;
-        public Range(float min, float max) { this.min = min; this.max = max; }
-    }
+    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public sealed class Space : Attribute { }
 }
 
 namespace UnityEngine.Rendering

@@ -1,7 +1,7 @@
 /*
  * Stand-in for the Unity engine's player loop. Whoever plays the host (the example start or a
- * test) calls Frame to run one frame: Start, FixedUpdate, Update, coroutines, Invoke timers,
- * LateUpdate, end-of-frame coroutines, delayed destroys and a pending scene load, in that order.
+ * test) calls Frame to run one frame: Start, FixedUpdate, Update, coroutines, LateUpdate,
+ * end-of-frame coroutines, delayed destroys and a pending scene load, in that order.
  */
 using System;
 using System.Collections;
@@ -45,17 +45,15 @@ namespace UnityEngine
         static readonly List<GameObject> objects = new List<GameObject>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<(Object target, float time)> pendingDestroys = new List<(Object, float)>();
-        static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
 
-        class InvokeEntry { public MonoBehaviour Owner; public string Method; public float Time; public float Repeat; }
 
         /// <summary>Every object is destroyed (OnDestroy runs), and the clocks, prefs, saved files and input start over.</summary>
         public static void Reset()
         {
             foreach (GameObject go in RootObjects().ToArray()) DestroyNow(go);
             foreach (GameObject go in objects.ToArray()) go.destroyed = true;
-            objects.Clear(); coroutines.Clear(); pendingDestroys.Clear(); invokes.Clear();
+            objects.Clear(); coroutines.Clear(); pendingDestroys.Clear();
             Time.Reset(); Input.SetTouches(); PlayerPrefs.DeleteAll(); Resources.Clear();
             SceneManager.Reset(); AudioListener.volume = 1f; AudioListener.pause = false; NativeLayer.Reset();
             Graphics.activeTier = Rendering.GraphicsTier.Tier3;
@@ -93,7 +91,6 @@ namespace UnityEngine
                 || (c.Waiting is WaitForSeconds && Time.time >= c.WaitUntilTime)
                 || (c.Waiting is WaitForSecondsRealtime && Time.realtimeSinceStartup >= c.WaitUntilTime)
                 || (c.Waiting is Coroutine inner && inner.Done));
-            RunInvokes();
             foreach (Behaviour b in LiveBehaviours()) if (b.started && b.isActiveAndEnabled) Call(b, "LateUpdate");
             Resume(c => c.Waiting is WaitForEndOfFrame);
             foreach (var d in pendingDestroys.ToArray())
@@ -228,25 +225,6 @@ namespace UnityEngine
             }
             c.Done = true;
             coroutines.Remove(c);
-        }
-
-        internal static void AddInvoke(MonoBehaviour owner, string method, float time, float repeat)
-        {
-            invokes.Add(new InvokeEntry { Owner = owner, Method = method, Time = Time.time + time, Repeat = repeat });
-        }
-
-        internal static void CancelInvoke(MonoBehaviour owner, string method) { invokes.RemoveAll(i => i.Owner == owner && (method == null || i.Method == method)); }
-        internal static bool IsInvoking(MonoBehaviour owner, string method) { return invokes.Any(i => i.Owner == owner && i.Method == method); }
-
-        static void RunInvokes()
-        {
-            foreach (InvokeEntry i in invokes.ToArray())
-            {
-                if (i.Owner == null) { invokes.Remove(i); continue; }
-                if (i.Time > Time.time || !i.Owner.isActiveAndEnabled) continue;
-                if (i.Repeat < 0f) invokes.Remove(i); else i.Time += Mathf.Max(i.Repeat, 0.0001f);
-                Call(i.Owner, i.Method);
-            }
         }
     }
 }

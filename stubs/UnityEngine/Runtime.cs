@@ -41,9 +41,7 @@ namespace UnityEngine
     {
         public int fingerId;
         public Vector2 position;
-        public Vector2 deltaPosition;
         public TouchPhase phase;
-        public int tapCount;
     }
 
     public static class Input
@@ -51,7 +49,6 @@ namespace UnityEngine
         static Touch[] current = new Touch[0];
         public static Touch[] touches { get { return (Touch[])current.Clone(); } }
         public static int touchCount { get { return current.Length; } }
-        public static Touch GetTouch(int index) { return current[index]; }
         /// <summary>The host sets the touches the screen holds this frame.</summary>
         public static void SetTouches(params Touch[] screenTouches) { current = screenTouches ?? new Touch[0]; }
     }
@@ -62,18 +59,10 @@ namespace UnityEngine
         public static int height = 720;
     }
 
-    public enum RuntimePlatform { Android, IPhonePlayer, WindowsPlayer, LinuxPlayer }
-
     public static class Application
     {
-        public static RuntimePlatform platform = RuntimePlatform.LinuxPlayer;
-        public static bool isEditor = false;
-        public static bool isPlaying = true;
         public static string version = "1.0";
-        public static int targetFrameRate = -1;
         public static string persistentDataPath { get { return Path.Combine(Path.GetTempPath(), "ParkingGame-" + Environment.ProcessId); } }
-        public static void OpenURL(string url) { Debug.Log("OpenURL " + url); }
-        public static void Quit() { Debug.Log("Application.Quit"); }
     }
 
     public static class PlayerPrefs
@@ -86,8 +75,6 @@ namespace UnityEngine
         public static void SetInt(string key, int value) { values[key] = value; }
         public static void SetFloat(string key, float value) { values[key] = value; }
         public static void SetString(string key, string value) { values[key] = value; }
-        public static bool HasKey(string key) { return values.ContainsKey(key); }
-        public static void DeleteKey(string key) { values.Remove(key); }
         public static void DeleteAll() { values.Clear(); }
         public static void Save() { }
     }
@@ -95,12 +82,8 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) { Console.WriteLine(message); }
-        public static void Log(object message, Object context) { Log(message); }
-        public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
         public static void LogWarning(object message) { Console.WriteLine("Warning: " + message); }
-        public static void LogWarning(object message, Object context) { LogWarning(message); }
         public static void LogError(object message) { Console.WriteLine("Error: " + message); }
-        public static void LogError(object message, Object context) { LogError(message); }
         public static void LogException(Exception exception) { Console.WriteLine("Exception: " + exception); }
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
     }

@@ -1,13 +1,13 @@
 /*
  * Stand-in for the iTween tweening library: MoveTo moves a GameObject to a position (world or
- * local) over a time, once, looping or back and forth, driven by the engine stand-in's frames.
+ * local) over a time, once or looping, driven by the engine stand-in's frames.
  */
 using System.Collections;
 using UnityEngine;
 
 public class iTween : MonoBehaviour
 {
-    public enum LoopType { none, loop, pingPong }
+    public enum LoopType { none, loop }
 
     Vector3 from, to;
     bool isLocal;
@@ -38,7 +38,6 @@ public class iTween : MonoBehaviour
         float t = duration <= 0f ? 1f : elapsed / duration;
         if (t >= 1f && loopType == LoopType.none) t = 1f;
         else if (loopType == LoopType.loop) t %= 1f;
-        else if (loopType == LoopType.pingPong) { t %= 2f; if (t > 1f) t = 2f - t; }
         Vector3 position = Vector3.Lerp(from, to, t);
         if (isLocal) transform.localPosition = position; else transform.position = position;
         if (loopType == LoopType.none && elapsed >= duration) Destroy(this);
