@@ -85,8 +85,8 @@ namespace UnityEngine
                 f.SetValue(target, Remap(f.GetValue(target), map));
         }
 
-        // A reference into the copied hierarchy points into the copy; an array of such references
-        // or of serializable objects is copied by value, its entries remapped in turn.
+        // A reference into the copied hierarchy points into the copy; an array of such references,
+        // and a serializable object (alone or in an array), is copied by value and remapped in turn.
         static object Remap(object v, Dictionary<object, object> map)
         {
             if (v == null) return null;
