@@ -138,7 +138,7 @@ public class LevelListTests
             StoreTests.StoreReady(paid);
             Release(list.listElements[2]);
             StoreTests.Press(buyAll);
-            while (EngineHost.RunUntil(() => PluginManager.CurrentPopup != null, 10)) PluginManager.ClickPopupButton(0);
+            StoreTests.AcceptPopups();
             Assert.Equal(paid, list.listElements.TrueForAll(b => b.State == LevelState.Unlocked));
         }
     }

@@ -92,7 +92,7 @@ public class StartupTests
         StoreManager.Instance.TryPurchuase(IAPItemID.iap_no_ads);
         Assert.True(EngineHost.RunUntil(() => PluginManager.CurrentPopup != null, 10));
         Assert.Empty(PluginManager.InteractiveIconPlaces);
-        do PluginManager.ClickPopupButton(0); while (EngineHost.RunUntil(() => PluginManager.CurrentPopup != null, 10));
+        StoreTests.AcceptPopups();
         Assert.Single(PluginManager.InteractiveIconPlaces);
     }
 

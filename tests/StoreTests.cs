@@ -29,6 +29,12 @@ public class StoreTests
         EngineHost.RunFrames(2);
     }
 
+    // Accepts every popup that comes up until none follows.
+    internal static void AcceptPopups()
+    {
+        while (EngineHost.RunUntil(() => PluginManager.CurrentPopup != null, 10)) PluginManager.ClickPopupButton(0);
+    }
+
     internal static string AnswerPopup(int button)
     {
         Assert.True(EngineHost.RunUntil(() => PluginManager.CurrentPopup != null, 10));
