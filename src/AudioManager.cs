@@ -305,7 +305,7 @@ public class AudioManager : MonoBehaviour
 	#region Sound/prefs
 	private void LoadPrefs()
 	{
-		soundVolume = RemotePrefsAgent.GetFloat(PrefNames.Sound.ToString(), (int)defaultSoundVolume);
+		SoundVolume = RemotePrefsAgent.GetFloat(PrefNames.Sound.ToString(), (int)defaultSoundVolume);
 		musicVolume = RemotePrefsAgent.GetFloat(PrefNames.Music.ToString(), (int)defaultSoundVolume);
 	}
 	#endregion
@@ -318,7 +318,7 @@ public class AudioManager : MonoBehaviour
 			return;
 
 		LoadAudioResource(resourcePaths[sound]);
-		sources[last].volume = SoundVolume;
+		sources[last].volume = 1f;
 		sources[last].clip = resources[resourcePaths[sound]];
 		Play(sources[last]);
 		ChangeSourceIndex();
@@ -359,7 +359,7 @@ public class AudioManager : MonoBehaviour
 		if (SoundVolume == 0)
 			return;
 
-		sources[last].volume = SoundVolume;
+		sources[last].volume = 1f;
 		sources[last].clip = clip;
 
 		Play(sources[last], ignorePause);
@@ -387,9 +387,9 @@ public class AudioManager : MonoBehaviour
 	#region Sound/sources
 	private void ChangeSourceIndex()
 	{
-		// Cycles over sources 1..Length-1 and never uses 0. With 4 sources, the order is 1→3→2→1;
+		// Cycles over sources 1..Length-1 and never uses 0. With 4 sources, the order is 1→2→3→1;
 		// at least two sources are needed for the modulus.
-		last = (last + 1) % (sources.Length - 1) + 1;
+		last = last % (sources.Length - 1) + 1;
 	}
 	#endregion
 

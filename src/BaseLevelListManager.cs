@@ -48,8 +48,8 @@ using PluginAgents;
 
         protected override void Start()
         {
-            // Subscribed before the initialisation check, so a remote-prefs reload refreshes the
-            // list even while the list is waiting for initialisation.
+            // Subscribed before the initialisation check, so a remote-prefs reload clears the
+            // cached scores even while the list is waiting for initialisation.
             RemotePrefsAgent.RemotePrefsLoadedHandler += UpdateListWithClearedCache;
 
             if (ApplicationInitialization.IsInitialized)
@@ -65,6 +65,7 @@ using PluginAgents;
         protected virtual void OnDestroy()
         {
             RemotePrefsAgent.RemotePrefsLoadedHandler -= UpdateListWithClearedCache;
+            ApplicationInitialization.InitializedEvent -= HandleApplicationInitialized;
             Settings.GameSettings.Instance.levelSettings.GameDifficultyChanged -= HandleGameSettingsInstancelevelSettingsGameDifficultyChanged;
 
             // Both singletons are null-checked so teardown does not dereference a missing
@@ -88,8 +89,7 @@ using PluginAgents;
         /// <summary>
         /// The order matters: UpdateAllLevelData must run before InstantiateElementPool so
         /// maxElementCount is final, and the pool must exist before Init, because building the list
-        /// indexes listElements. The pool is created only here, so its size is whatever
-        /// maxElementCount is at this point.
+        /// indexes listElements. ReloadList tops the pool up when maxElementCount has grown since.
         /// </summary>
         protected virtual void InitList()
         {
@@ -172,9 +172,11 @@ using PluginAgents;
 		public void UpdateListWithClearedCache()
 		{
 			// Dropping the cached scores first makes LoadModeScores return freshly loaded data
-			// after remote prefs change.
+			// after remote prefs change. The list itself is built only once the application is
+			// initialised.
 			LevelScoreDataManager.Instance.ClearScoresCache();
-			UpdateList();
+			if (ApplicationInitialization.IsInitialized)
+				UpdateList();
 		}
 
 
@@ -213,8 +215,10 @@ using PluginAgents;
         /// </summary>
         public void ReloadList()
         {
-            // The pooled buttons are hidden and detached before Init rebuilds the list from them.
+            // The pooled buttons are hidden and detached, and the pool grown to maxElementCount,
+            // before Init rebuilds the list from them.
             ClearList();
+            InstantiateElementPool();
             Init();
         }
 
@@ -270,7 +274,7 @@ using PluginAgents;
 
         private void InstantiateElementPool()
         {
-            for (int i = 0; i < maxElementCount; i++)
+            for (int i = listElements.Count; i < maxElementCount; i++)
             {
                 // Each clone is parented under this list at its local origin and stays
                 // inactive-agnostic until CreateElementsForList turns it on.

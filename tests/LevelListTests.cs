@@ -18,10 +18,10 @@ public class LevelListTests
         return children;
     }
 
-    static LevelListManager BuildList()
+    static LevelListManager BuildList(bool afterStartUp = true)
     {
         new GameObject("ApplicationInitialization", typeof(ApplicationInitialization));
-        Assert.True(EngineHost.RunUntil(() => ApplicationInitialization.IsInitialized, 20));
+        if (afterStartUp) Assert.True(EngineHost.RunUntil(() => ApplicationInitialization.IsInitialized, 20));
         new GameObject("UnlockLevel", typeof(MenuWindow), typeof(UnlockLevel));
         GameObject tile = new GameObject("Tile", typeof(BoundsObject), typeof(BoxCollider), typeof(ObserverCollider), typeof(LevelButton));
         LevelButton button = tile.GetComponent<LevelButton>();
@@ -79,6 +79,35 @@ public class LevelListTests
 
         LevelScoreDataManager.Instance.SaveLevelScore(GameMode.Parking, GameDifficulty.Normal, VehicleType.Car0, 1, 80f);
         Assert.Equal(0, list.list.CurrentElement);
+
+        // A level added to the mode later gets a tile of its own on the next unlock.
+        var parking = ParkingGame.GameConfiguration.GameConfigDataManager.Instance.Config.ModeConfigs[GameMode.Parking];
+        string[] levels = parking.Levels;
+        try
+        {
+            parking.Levels = new[] { "level1", "level2", "level3", "level4" };
+            LevelScoreDataManager.Instance.ClearScoresCache();
+            LevelScoreDataManager.Instance.SaveLevelScore(GameMode.Parking, GameDifficulty.Normal, VehicleType.Car0, 2, 80f);
+            Assert.Equal(4, list.listElements.Count);
+            Assert.Equal("level4", list.listElements[3].LevelName);
+            Assert.Equal(LevelState.Unlocked, list.listElements[3].State);
+        }
+        finally { parking.Levels = levels; }
+    }
+
+    [Fact]
+    public void AListWaitingForStartUpIsBuiltOnceTheGameIsInitialised()
+    {
+        Game.Reset();
+        ValtaRo.SDK.NativeDataStorage.SyncFrames = 3;
+        PluginManager.StartFrames = 10;
+        LevelListManager list = BuildList(false);
+        EngineHost.RunFrames(5);
+        Assert.Equal(ValtaRo.SDK.NativeDataStorage.SystemState.Complete, ValtaRo.SDK.NativeDataStorage.State);
+        Assert.Empty(list.listElements);
+
+        Assert.True(EngineHost.RunUntil(() => ApplicationInitialization.IsInitialized, 20));
+        Assert.Equal(new[] { LevelState.Unlocked, LevelState.Locked, LevelState.Locked }, list.listElements.ConvertAll(b => b.State));
     }
 
     [Fact]
@@ -188,11 +217,20 @@ public class LevelListTests
         Assert.Equal(0.4f, audio.GetComponents<AudioSource>()[0].volume);
         Object.DestroyImmediate(audio.gameObject);
 
-        AudioManager again = new GameObject("Audio", typeof(AudioSource), typeof(AudioSource), typeof(AudioManager)).GetComponent<AudioManager>();
+        AudioManager again = new GameObject("Audio", typeof(AudioSource), typeof(AudioSource), typeof(AudioSource), typeof(AudioManager)).GetComponent<AudioManager>();
         EngineHost.Frame();
+        AudioSource[] sources = again.GetComponents<AudioSource>();
         Assert.Equal(0.3f, again.SoundVolume);
-        Assert.Equal(0.4f, again.GetComponents<AudioSource>()[0].volume);
-        Assert.True(again.GetComponents<AudioSource>()[0].loop);
+        Assert.Equal(0.4f, sources[0].volume);
+        Assert.True(sources[0].loop);
+
+        // Effects in a row take the effect sources in turn, each as loud as the sound volume.
+        AudioClip first = new AudioClip(), second = new AudioClip();
+        again.Play(first);
+        again.Play(second);
+        Assert.Same(first, sources[1].clip);
+        Assert.Same(second, sources[2].clip);
+        Assert.Equal(0.3f, sources[2].volume * AudioListener.volume, 4);
     }
 
     // The game scene as loaded from a level button: the GameManager first, the objects that hear its first load after it.
