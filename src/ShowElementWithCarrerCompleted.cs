@@ -2,7 +2,7 @@
  * Switches a renderer between a normal and a disabled material. The normal material needs every
  * level of gameMode to be unlocked, or itemID (or an item it depends on) to be bought. The check
  * runs on Awake, on each enable, once after application initialization, and whenever the device
- * performance class changes. A purchase event instead compares the purchased ID with itemID. The
+ * performance class changes. A purchase event first compares the purchased ID with itemID. The
  * object is never deactivated here; only its material changes.
  */
 using UnityEngine;
@@ -107,9 +107,8 @@ public class ShowElementWithCarrerCompleted : MonoBehaviour
     }
 
     /// <summary>
-    /// Enum.Parse throws if purchasedID names no IAPItemID value. Here the result comes from the
-    /// purchase alone. A purchase unrelated to itemID passes false, which applies the disabled
-    /// material on devices above performanceClass.
+    /// Enum.Parse throws if purchasedID names no IAPItemID value. A purchase unrelated to itemID
+    /// falls back to the full check, so a completed career or an owned item keeps its material.
     /// </summary>
     void HandleStoreManagerInstanceInAppPurchuaseSuccess(string purchasedID)
     {
@@ -120,6 +119,6 @@ public class ShowElementWithCarrerCompleted : MonoBehaviour
             active = IAP.StoreManager.Instance.ItemDependencyCheck(itemID, iapItemIDType);
         }
 
-        SetState(active);
+        SetState(active || StoreCheck());
     }
 }

@@ -23,8 +23,8 @@ public class ShowElementWithIAPAndStars : ShowElementWithIAP
     }
 
     /// <summary>
-    /// Unlike the purchase handler, this one passes false for an unrelated unlock, which sets the
-    /// not-purchased state.
+    /// An unrelated unlock falls back to the full check, so a bought or affordable item keeps its
+    /// state.
     /// </summary>
     void HandleItemUnlockedWithStars(IAPItemID item)
     {
@@ -34,7 +34,7 @@ public class ShowElementWithIAPAndStars : ShowElementWithIAP
             active = StoreManager.Instance.ItemDependencyCheck(itemID, item);
         }
 
-        SetState(active);
+        SetState(active || StoreCheck());
     }
 
     /// <summary>

@@ -78,6 +78,11 @@ public class StoreTests
     {
         Game.Reset();
         var garage = Garage.GarageConfigDataManager.Instance.Config;
+        Performance.DevicePerformance.Instance.InitPerformance();
+        var career = new GameObject("Career", typeof(MeshRenderer)).AddComponent<ShowElementWithCarrerCompleted>();
+        career.gameMode = GameMode.Sandbox;
+        career.normalMaterial = new Material();
+        career.dissabledMaterial = new Material();
         try
         {
             Store.SetCurrencyCount(1200);
@@ -91,8 +96,20 @@ public class StoreTests
             Assert.True(Car1LevelUnlocked());
             Store.LoadStoreData();
             Assert.Equal(700, Store.CurrencyCount);
+
+            // A consumable with a coin price is granted when bought with coins.
+            IAPStoreData.iapCurrencyCost[IAPItemID.iap_skip_level] = 100;
+            Assert.True(Store.TryCurrencyPurchase(IAPItemID.iap_skip_level));
+            Assert.Equal(600, Store.CurrencyCount);
+            Assert.Equal(1, Store.GetConsumableItemsCount(IAPItemID.iap_skip_level));
+            // The purchase event keeps the career element in its normal material.
+            Assert.Same(career.normalMaterial, career.GetComponent<Renderer>().material);
         }
-        finally { garage.CurrentVehicleType = VehicleType.Car0; }
+        finally
+        {
+            garage.CurrentVehicleType = VehicleType.Car0;
+            IAPStoreData.iapCurrencyCost.Remove(IAPItemID.iap_skip_level);
+        }
     }
 
     [Fact]
@@ -106,6 +123,8 @@ public class StoreTests
         Assert.Equal(MenuWindow.MenuState.Open, menus.NotEnoughCurrencyMenu.CurrentMenuState);
         Assert.Equal(IAPItemID.iap_currency_pack_3k, menus.buyCoinsPackIAPCondition.itemID);
         Assert.False(Store.TryCurrencyPurchase(GameItemID.continue_level, 301));
+        Assert.False(Store.TryCurrencyPurchase(IAPItemID.iap_unlock_car_500));
+        Assert.Equal("Purchase Failed", AnswerPopup(0));
         Assert.Equal(300, Store.CurrencyCount);
         Assert.Equal(0, Store.GetGameItemCount(GameItemID.continue_level));
         Assert.False(Store.ItemPurchuaseCheck(IAPItemID.iap_unlock_car_500));
@@ -161,6 +180,7 @@ public class StoreTests
             Assert.False(Store.ItemOrDependenciesPurchaseCheck(IAPItemID.iap_no_ads));
             Press(buy);
             Assert.Equal("Remove Ads", AnswerPopup(1));
+            Assert.Equal(new[] { "iap_no_ads", "iap_no_ads" }, failed);
         }
         finally { Store.InAppPurchuaseFail -= onFail; }
     }
@@ -228,6 +248,7 @@ public class StoreTests
     {
         Game.Reset();
         IAPStoreData.starRequirements[IAPItemID.iap_level_Hard] = 5;
+        IAPStoreData.starRequirements[IAPItemID.iap_level_Kids] = 2;
         var unlocked = new List<IAPItemID>();
         Action<IAPItemID> onUnlock = id => unlocked.Add(id);
         Store.ItemUnlockedWithStars += onUnlock;
@@ -237,15 +258,20 @@ public class StoreTests
             hardButton.itemID = IAPItemID.iap_level_Hard;
             hardButton.stateWithIAP = true;
             hardButton.gameObject.SetActive(false);
+            var kidsButton = new GameObject("Kids").AddComponent<ShowElementWithIAPAndStars>();
+            kidsButton.itemID = IAPItemID.iap_level_Kids;
+            kidsButton.stateWithIAP = true;
             foreach (int gained in new[] { 3, 3, 1 })
                 Store.SetCurencyStarCount(Store.GetCurencyStarCount() + gained);
-            Assert.Equal(new[] { IAPItemID.iap_level_Hard }, unlocked);
+            Assert.Equal(new[] { IAPItemID.iap_level_Kids, IAPItemID.iap_level_Hard }, unlocked);
             Assert.True(hardButton.gameObject.activeSelf);
+            Assert.True(kidsButton.gameObject.activeSelf);
         }
         finally
         {
             Store.ItemUnlockedWithStars -= onUnlock;
             IAPStoreData.starRequirements.Remove(IAPItemID.iap_level_Hard);
+            IAPStoreData.starRequirements.Remove(IAPItemID.iap_level_Kids);
         }
     }
 }

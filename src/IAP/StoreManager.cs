@@ -754,6 +754,8 @@ namespace IAP
 
 				if(IsConsumable(itemID.ToString()))
 				{
+					// Consumables are granted here, as a store success would grant them.
+					ProcessInappSuccess(itemID.ToString());
 				}
 				else
 				{
@@ -765,8 +767,10 @@ namespace IAP
 				return true;
 			}
 
-			// Unaffordable or unpriced items go through the store fail path, which shows
-			// currentPopupFail and waits for a click.
+			// Unaffordable or unpriced items go through the store fail path, which shows the
+			// purchase-failed popup for this item and waits for a click.
+			currentPurchuaseRequest = new PurchuaseReques(itemID.ToString(), string.Empty);
+			currentPopupFail = PopupContent.contentPurchuaseFail;
 			HandlePluginManagerPurchaseInappFailEvent(itemID.ToString());
 			return false;
 		}
@@ -1283,12 +1287,13 @@ namespace IAP
 			} else 
 			{
 				// Any other button cancels: the screen unlocks, the flag clears and the fail event
-				// is raised.
+				// is raised with the item's id.
+				string iapID = currentPurchuaseRequest != null ? currentPurchuaseRequest.iapID : null;
 				currentPurchuaseRequest = null;
 				UnlockScreen ();
 
 				isPurchasing = false;
-				OnInAppPutchuaseFail (value);
+				OnInAppPutchuaseFail (iapID);
 			}
 		}
 		#endregion
