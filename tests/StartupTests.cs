@@ -114,6 +114,28 @@ public class StartupTests
         Assert.Equal("5", crashed.parameters["Level"]);
         Assert.Equal("CarWash_level2", crashed.parameters["GameMode_Level"]);
         Assert.Contains(PluginManager.LoggedEvents, e => e.name == "STARTED");
+
+        // Passed, then left for another level: the passed level is not reported as skipped.
+        game.RestartGame();
+        game.StartGame();
+        game.FinishGame(GameResult.Complete);
+        Settings.GameSettings.Instance.levelSettings.LevelName = "level1";
+        game.LoadLevel();
+        Assert.Contains(PluginManager.LoggedEvents, e => e.name == "TRIES_FINISHED_LEVEL");
+        Assert.DoesNotContain(PluginManager.LoggedEvents, e => e.name == "TRIES_SKIPPED_LEVEL");
+    }
+
+    [Fact]
+    public void AnUnlockInTheLevelsMenuIsLoggedUnderTheTestVariantBeforeAnyGame()
+    {
+        Game.Reset();
+        PluginManager.RemoteParameters["AB_TEST_VARIANT"] = "1";
+        PluginAgents.StatsTrackingController.Instance.Init();
+        new GameObject("Levels", typeof(MenuWindow));
+        EngineHost.Frame();
+        MenuManager.Instance.OpenMenu("Levels");
+        ParkingGame.Scoring.LevelScoreDataManager.Instance.SaveLevelScore(GameMode.Parking, GameDifficulty.Normal, VehicleType.Car0, 0, 80f);
+        Assert.Contains(PluginManager.LoggedEvents, e => e.name == "VarA_VIDEO_AD_UNLOCK");
     }
 
     [Fact]

@@ -606,8 +606,8 @@ namespace PluginAgents
 
 		/// <summary>
 		/// A reload of the same level and mode returns early and keeps the counters, so restarts
-		/// accumulate. A different level reports the old one as skipped with restarts plus one
-		/// tries, then starts a new record.
+		/// accumulate. A different level reports an unfinished old one as skipped with restarts
+		/// plus one tries, then starts a new record.
 		/// </summary>
 		private void HandleLevelLoaded()
 		{
@@ -618,11 +618,14 @@ namespace PluginAgents
 				Debug.Log ("Curr lvl Data = " + currentLevelData.levelName + ", " + currentLevelData.gameMode);
 				if (GameSettings.Instance.levelSettings.LevelName != currentLevelData.levelName || GameSettings.Instance.levelSettings.GameMode != currentLevelData.gameMode)
 				{
-					LogEvent(ActivityEvent.TRIES_SKIPPED_LEVEL, new Dictionary<string, string>
+					if (!currentLevelData.wasFinished)
 					{
-						{ "LevelIndex", (GameManager.Instance.LevelIndex + 1).ToString() },
-						{ "triesCount", (currentLevelData.restartCounter + 1).ToString() }
-					});
+						LogEvent(ActivityEvent.TRIES_SKIPPED_LEVEL, new Dictionary<string, string>
+						{
+							{ "LevelIndex", (GameManager.Instance.LevelIndex + 1).ToString() },
+							{ "triesCount", (currentLevelData.restartCounter + 1).ToString() }
+						});
+					}
 				}
 				else
 				{
@@ -744,9 +747,8 @@ namespace PluginAgents
 		}
 
 		/// <summary>
-		/// On the A/B path, "parameters" must not be null because ContainsKey is called on it. A
-		/// "Level" entry also lands in the name, so for example STARTED with level 23 becomes
-		/// prefix_STARTED_Level:23.
+		/// On the A/B path, a "Level" entry in "parameters" also lands in the name, so for example
+		/// STARTED with level 23 becomes prefix_STARTED_Level:23.
 		/// </summary>
 		private void LogEvent(string activityEvent, Dictionary<string, string> parameters)
 		{
@@ -755,7 +757,7 @@ namespace PluginAgents
 			{
 				string logString = ABTestManager.reportPrefix + "_" + activityEvent.ToString();
 
-				if (parameters.ContainsKey("Level"))
+				if (parameters != null && parameters.ContainsKey("Level"))
 				{
 					logString = logString + "_" + "Level:" + parameters["Level"];
 				}
