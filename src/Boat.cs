@@ -17,5 +17,5 @@ public class Boat : Vehicle
         set { base.SteeringSensitivity = value; if (BoatController) { boatController.steerSensivity = value; } }
     }
 
-    public override bool ManualReverse { get { return BoatController.autoReverse; } set { BoatController.autoReverse = value; } }
+    public override bool ManualReverse { get { return !BoatController.autoReverse; } set { BoatController.autoReverse = !value; } }
 }

@@ -258,7 +258,7 @@ public class DrivingTests
         Boat slow = new GameObject("Slow", typeof(BoatController), typeof(Boat)).GetComponent<Boat>();
         Boat quick = new GameObject("Quick", typeof(BoatController), typeof(Boat)).GetComponent<Boat>();
         quick.SteeringSensitivity = 2f;
-        quick.ManualReverse = false;
+        quick.ManualReverse = true;
         EngineHost.RunFrames(10);
 
         Assert.Equal(2f, quick.GetComponent<BoatController>().steerSensivity);
