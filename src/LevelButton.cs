@@ -164,7 +164,7 @@ public class LevelButton : Button, ILevelButton
 
     private void OnDestroy()
     {
-
+        ChangeInAppHAndlersAttachment(false);
     }
 
     private void SetStarCount(int value)

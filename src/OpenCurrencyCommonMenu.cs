@@ -22,7 +22,8 @@ public class OpenCurrencyCommonMenu : ButtonCommand
         if (IAPStoreData.vehiclesToIAPsMap.TryGetValue(vehicleType, out currentIAP))
         {
             // Hooked even when the pop-up opens instead, so a later purchase made from that pop-up
-            // also reaches the handler; each press adds another subscription.
+            // also reaches the handler; a press hooks it once, whatever earlier presses left.
+            StoreManager.Instance.InAppPurchuaseSuccess -= EnoughCurrencyInAppSuccess;
             StoreManager.Instance.InAppPurchuaseSuccess += EnoughCurrencyInAppSuccess;
             if (StoreManager.Instance.CanAffordCurrencyPurchase(currentIAP))
             {

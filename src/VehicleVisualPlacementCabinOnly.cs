@@ -81,9 +81,9 @@ public class VehicleVisualPlacementCabinOnly : MonoBehaviour {
     }
 
     private void HandleWaypointVisited(Waypoint waypoint, bool result) {
-        if (stretchableAreaInstance != null && WaypointManager.Instance.VisitedAll && arrowDown != null) {
+        if (stretchableAreaInstance != null && WaypointManager.Instance.VisitedAll) {
             stretchableAreaInstance.Enabled = true;
-            arrowDown.SetActive(true);
+            if (arrowDown != null) arrowDown.SetActive(true);
         }
 
         // With 5 waypoints, visiting index 3 or 4 reveals the marker, whatever the visit result.

@@ -84,10 +84,10 @@ public class exSpriteFontLayout : MonoBehaviour
                 recIndex++;
             }
                 
-            // A word that would push the line past MaxWidth starts a new line. For example, with
-            // MaxWidth 400 and word widths 150, 200 and 100, the first two share a 350-wide line
-            // and the third begins the second line.
-            if (width + wordWidth > MaxWidth)
+            // A word that would push a started line past MaxWidth starts a new line. For example,
+            // with MaxWidth 400 and word widths 150, 200 and 100, the first two share a 350-wide
+            // line and the third begins the second line.
+            if (width + wordWidth > MaxWidth && line.Length > 0)
             {
                 lines.Add(line);
                 line = string.Empty;

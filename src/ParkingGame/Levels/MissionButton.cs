@@ -437,7 +437,8 @@ public class MissionButton : Button, ILevelButton
         // Realtime waits are not affected by Time.timeScale. The popup stays for 2 s, plays its
         // hide animation, and is hidden after 1 s more.
         yield return new WaitForSecondsRealtime(2f);
-        drivePreviousLevelsAnimation.Play();
+        if (drivePreviousLevelsAnimation != null)
+            drivePreviousLevelsAnimation.Play();
         yield return new WaitForSecondsRealtime(1f);
         DrivePreviousLevelsFirst.SetActive(false);
     }
