@@ -525,7 +525,7 @@ namespace IAP
 
 		private void ProcessPurchase()
 		{
-			currentPopupQuestion = SetPopupQuestion(currentPurchuaseRequest.iapID);
+			currentPopupQuestion = GetPopupQuestion(currentPurchuaseRequest.iapID);
 
 			// Items without a configured question popup go straight to the store.
 			if( currentPopupQuestion != null)
@@ -1114,7 +1114,7 @@ namespace IAP
 			PluginManager.ShowPopup(content.title, content.GetPopupMessage(currentPurchuaseRequest.iapDisplaName), content.buttons);
 		}
 
-		private PopupContent SetPopupQuestion(string iapID)
+		private PopupContent GetPopupQuestion(string iapID)
 		{
 			PopupContent popup;
 

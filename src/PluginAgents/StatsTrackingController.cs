@@ -495,11 +495,11 @@ namespace PluginAgents
 			}
 		}
 
-		private void HandleMenuOpened(MenuWindow menuName)
+		private void HandleMenuOpened(MenuWindow menuWindow)
 		{
 			// The parameter is a MenuWindow, and only the game mode menu opened inside the game
 			// scene is logged.
-			if (menuName.name == gameModeMenuName && UnitySceneManager.CurrentSceneEquals(UnitySceneManager.GameSceneName))
+			if (menuWindow.name == gameModeMenuName && UnitySceneManager.CurrentSceneEquals(UnitySceneManager.GameSceneName))
 			{
 				LogEvent(ActivityEvent.RESTART_GAME_MODE_OPENED, levelData);
 			}
@@ -750,12 +750,12 @@ namespace PluginAgents
 		/// On the A/B path, a "Level" entry in "parameters" also lands in the name, so for example
 		/// STARTED with level 23 becomes prefix_STARTED_Level:23.
 		/// </summary>
-		private void LogEvent(string activityEvent, Dictionary<string, string> parameters)
+		private void LogEvent(string activityEventName, Dictionary<string, string> parameters)
 		{
 		
 			if (ABTestManager.instance != null && ABTestManager.instance.getAbVariant() != ABTestManager.ABTestVariant.VarControl)
 			{
-				string logString = ABTestManager.reportPrefix + "_" + activityEvent.ToString();
+				string logString = ABTestManager.reportPrefix + "_" + activityEventName;
 
 				if (parameters != null && parameters.ContainsKey("Level"))
 				{
@@ -767,7 +767,7 @@ namespace PluginAgents
 			}
 			else
 			{
-				PluginManager.LogEvent(activityEvent.ToString(), parameters);
+				PluginManager.LogEvent(activityEventName, parameters);
 			}
 		}
 
