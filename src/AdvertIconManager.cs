@@ -393,7 +393,7 @@ public class AdvertIconManager
             ShowIcon(placement);
         }
 
-        iconPlacementList.Sort(new Comparison<AdvertIconPlacement>((a, b) => { return a.priority.CompareTo(b.priority); }));
+        iconPlacementList.Sort((a, b) => a.priority.CompareTo(b.priority));
     }
 
     public void RemoveClient(AdvertIconPlacement placement)
@@ -514,7 +514,7 @@ public class AdvertIconManager
     /// </summary>
     void ShowIcon(AdvertIconPlacement iconPlacement)
     {
-        Vector2 iconScreenPos = (Vector2) PlacementManager.Instance.Cam.WorldToScreenPoint(iconPlacement.transform.position);
+        Vector2 iconScreenPos = PlacementManager.Instance.Cam.WorldToScreenPoint(iconPlacement.transform.position);
         iconPlacement.PositionX = (int)iconScreenPos.x;
         iconPlacement.PositionY = (int)iconScreenPos.y;
 

@@ -216,10 +216,9 @@ public class VehicleVisualPlacementCabinOnly : MonoBehaviour {
         fm.transform.localPosition = Vector3.zero;
         fm.transform.position = transform.position;
         fm.transform.rotation = transform.rotation;
-        float tmp = 2.5f;
         // The marker has no parent yet, so this moves it in world space 2.5 units along this
         // object's forward.
-        fm.transform.localPosition += transform.forward * tmp;
+        fm.transform.localPosition += transform.forward * 2.5f;
         // A 2-wide, 6-long cab gives a 0.6 × 0.75 × 0.9 marker.
         Vector3 localScale = new Vector3(bounds.size.x * 0.3f, 0.75f, bounds.size.z * 0.15f);
         fm.transform.localScale = localScale;
@@ -242,8 +241,7 @@ public class VehicleVisualPlacementCabinOnly : MonoBehaviour {
             frameVisual.transform.localPosition = Vector3.zero;
             frameVisual.transform.position = transform.position;
             frameVisual.transform.rotation = transform.rotation;
-            float temp = 2.5f;
-            frameVisual.transform.localPosition += transform.forward * temp;
+            frameVisual.transform.localPosition += transform.forward * 2.5f;
             frameVisual.transform.parent = transform;
             return frameVisual.gameObject;
         }
