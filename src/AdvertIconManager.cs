@@ -372,7 +372,8 @@ public class AdvertIconManager
 
     /// <summary>
     /// Creates the variant's list on first use, shows the placement immediately if its variant is
-    /// flagged, no hiding popup is open and the level gate of ShowIcons passes, then sorts. List.Sort does not keep the order of equal priorities.
+    /// flagged, no hiding popup is open and the level gate of ShowIcons passes, then sorts.
+    /// List.Sort does not keep the order of equal priorities.
     /// </summary>
     public void RegisterClient(AdvertIconPlacement placement)
     {

@@ -497,8 +497,7 @@ namespace PluginAgents
 
 		private void HandleMenuOpened(MenuWindow menuWindow)
 		{
-			// The parameter is a MenuWindow, and only the game mode menu opened inside the game
-			// scene is logged.
+			// Only the game mode menu opened inside the game scene is logged.
 			if (menuWindow.name == gameModeMenuName && UnitySceneManager.CurrentSceneEquals(UnitySceneManager.GameSceneName))
 			{
 				LogEvent(ActivityEvent.RESTART_GAME_MODE_OPENED, levelData);
